@@ -1,0 +1,23 @@
+using Xamarin.Forms;
+
+namespace MinnanoMeishi
+{
+    /// <summary>
+    /// Resolves paths under the app's content folders through the platform's IDataPathService, so
+    /// the folder layout is decided per platform.
+    /// </summary>
+    public class ContentsManager
+    {
+        /// <summary>
+        /// Contentsフォルダ以下のパスを返す
+        /// </summary>
+        /// <param name="key"></param>
+        /// <returns></returns>
+        public static string GetContentsPath(AppDataFolders key)
+        {
+            // Throws NullReferenceException if no IDataPathService is registered.
+            string retPath = DependencyService.Get<IDataPathService>().GetFullPath(key);
+            return retPath;
+        }
+    }
+}

@@ -1,0 +1,75 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace MinnanoMeishi
+{
+    public class EncryptManager
+    {
+        readonly static string AesIV = DeviceInfoManager.Instance.Udid.Substring(1, 16); // 16桁
+        readonly static string AesKey = DeviceInfoManager.Instance.Udid;
+        readonly static int KeySize = 256;
+        readonly static int BlockSize = 128;
+
+        /// <summary>
+        /// データの暗号化
+        /// </summary>
+        public static string Encrypt(string value)
+        {
+            if (string.IsNullOrEmpty(value))
+            {
+                return value;
+            }
+
+            AesManaged aes = GetAesManaged();
+
+            var bytesData = Encoding.UTF8.GetBytes(value);
+            var length = bytesData.Length;
+
+            var encryptor = aes.CreateEncryptor();
+            var encryptedData = encryptor.TransformFinalBlock(bytesData, 0, length);
+            var base64 = Convert.ToBase64String(encryptedData);
+            return base64;
+        }
+
+        public static string Decrypt(string encryptValue)
+        {
+            if (string.IsNullOrEmpty(encryptValue))
+            {
+                return encryptValue;
+            }
+
+            try
+            {
+                AesManaged aes = GetAesManaged();
+
+                var base64 = Convert.FromBase64String(encryptValue);
+                var length = base64.Length;
+
+                var decryptor = aes.CreateDecryptor();
+                var bytesData = decryptor.TransformFinalBlock(base64, 0, length);
+                var decryptData = Encoding.UTF8.GetString(bytesData);
+
+                return decryptData;
+            }
+            catch (Exception)
+            {
+                DeviceInfoManager.Instance.UserDataJson = "";
+                return "";
+            }
+        }
+
+        private static AesManaged GetAesManaged()
+        {
+            AesManaged aes = new AesManaged();
+            aes.KeySize = KeySize;
+            aes.BlockSize = BlockSize;
+            aes.Mode = CipherMode.CBC;
+            aes.IV = Encoding.UTF8.GetBytes(AesIV);
+            aes.Key = Encoding.UTF8.GetBytes(AesKey);
+            aes.Padding = PaddingMode.PKCS7;
+
+            return aes;
+        }
+    }
+}

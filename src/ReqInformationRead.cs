@@ -1,0 +1,9 @@
+namespace MinnanoMeishi
+{
+    public class ReqInformationRead : ReqUdid
+    {
+        public int TopicId { get; set; }
+
+        public ReqInformationRead() { }
+    }
+}
