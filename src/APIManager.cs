@@ -70,7 +70,7 @@ namespace MinnanoMeishi
 
         public static string HostName()
         {
-            return "https://app.cardorder.example/";
+            return System.Environment.GetEnvironmentVariable("CARDAPP_HOST") ?? "https://app.cardorder.example/";
         }
 
         public static string BaseURL()

@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using FFImageLoading.Forms;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

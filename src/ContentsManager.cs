@@ -19,5 +19,27 @@ namespace MinnanoMeishi
             string retPath = DependencyService.Get<IDataPathService>().GetFullPath(key);
             return retPath;
         }
+
+        /// <summary>
+        /// コンテンツ格納フォルダを作成する
+        /// </summary>
+        public static void SetUp()
+        {
+            foreach (AppDataFolders key in System.Enum.GetValues(typeof(AppDataFolders)))
+            {
+                System.IO.Directory.CreateDirectory(GetContentsPath(key));
+            }
+        }
+
+        /// <summary>
+        /// 一時フォルダにたまった背景画像を削除する
+        /// </summary>
+        public static void ClearTempBgImgFoldrData()
+        {
+            foreach (string file in System.IO.Directory.GetFiles(GetContentsPath(AppDataFolders.temp)))
+            {
+                FileManager.FileDelete(file);
+            }
+        }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
-using FFImageLoading.Forms;
 
 
 namespace MinnanoMeishi

@@ -11,6 +11,11 @@ namespace MinnanoMeishi
         void GoStorePage(string storeUrl);
 
         /// <summary>
+        /// ブラウザでページを開く
+        /// </summary>
+        void Open(System.Uri uri);
+
+        /// <summary>
         /// ネットワーク接続の有無
         /// </summary>
         /// <returns></returns>

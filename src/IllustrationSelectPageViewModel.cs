@@ -1,12 +1,9 @@
-using APIArgumentClass;
 using Newtonsoft.Json;
-using Plugin.CurrentActivity;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using Xamarin.Forms;
-using static MinnanoMeishi.MyGroupCardEditViewModel;
 
 namespace MinnanoMeishi
 {

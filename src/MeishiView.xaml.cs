@@ -1104,6 +1104,8 @@ double materialMinimumSize = 3d;
 		public static readonly BindableProperty CardEditPageFlgProperty = BindableProperty.Create("CardEditPageFlg", typeof(bool), typeof(MeishiView), false, BindingMode.OneWay, null, null, null, null);
 		public static readonly BindableProperty SelectedItemAngleChangeCommandProperty = BindableProperty.Create("SelectedItemAngleChangeCommand", typeof(global::Xamarin.Forms.Command), typeof(MeishiView), null, BindingMode.OneWay, null, null, null, null);
 
+		private void InitializeComponent() => __InitComponentRuntime();
+
 		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
 		private void __InitComponentRuntime() {
 			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(MeishiView));

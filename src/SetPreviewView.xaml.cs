@@ -1,5 +1,3 @@
-using MinnanoMeishi.Resources;
-using CarouselView.FormsPlugin.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.ObjectModel;
 using Xamarin.Forms;
-using FFImageLoading.Forms;
 
 namespace MinnanoMeishi
 {

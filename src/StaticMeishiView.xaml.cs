@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using MinnanoMeishi.Interface;
-using MinnanoMeishi.ViewModels;
 using SkiaSharp;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using System.Timers;
@@ -2236,7 +2235,7 @@ namespace MinnanoMeishi
                         {
                             // Editing a set rebuilds the CreateSetPage list from the selected cart
                             // row's cards.
-                            CreateSetPageViewModel vm = new CreateSetPageViewModel(edit: true, SelectedCartItem.SetId);
+                            CreateSetPageViewModel vm = new CreateSetPageViewModel(isModal: true, SelectedCartItem.SetId);
                             // 編集の時は元データを復元
                             vm.ItemsSource = new ObservableCollection<CreateSetPageViewModel.ListItem>();
 
@@ -2280,7 +2279,7 @@ namespace MinnanoMeishi
                                 ProcessManager.CanInvoke(() =>
                                 {
                                     // セット内の名刺を追加する画面へ移動
-                                    SetSelectPageViewModel setSelectPageViewModel = new SetSelectPageViewModel(isSelectSetMode: true, mixMode: false, beforeSetId: vm.SetId)
+                                    SetSelectPageViewModel setSelectPageViewModel = new SetSelectPageViewModel(_mixFlg: true, _isModal: false, _setId: vm.SetId)
                                     {
                                         CreateSetPageList = vm.ItemsSource
                                     };

@@ -17,7 +17,7 @@ namespace Torvelia
         public const string API_VERSION = "1";
         public const string NATIVE_VERSION = "1";
         
-        private const string HOST_URL = "https://support-chat.example";
+        private static readonly string HOST_URL = Environment.GetEnvironmentVariable("CARDAPP_CHAT_HOST") ?? "https://support-chat.example";
 
         public const string TORVELIA_FLAG = "torveliaFlag";
 

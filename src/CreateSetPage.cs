@@ -1,0 +1,9 @@
+namespace MinnanoMeishi
+{
+    /// <summary>
+    /// 複数名刺のセット作成画面（CreateSetPageViewModel）
+    /// </summary>
+    public class CreateSetPage : CustomContentPage
+    {
+    }
+}

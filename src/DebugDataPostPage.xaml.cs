@@ -1,0 +1,10 @@
+namespace MinnanoMeishi
+{
+    public partial class DebugDataPostPage : CustomContentPage
+    {
+        public DebugDataPostPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

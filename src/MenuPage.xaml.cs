@@ -1,0 +1,10 @@
+namespace MinnanoMeishi
+{
+    public partial class MenuPage : CustomContentPage
+    {
+        public MenuPage()
+        {
+            InitializeComponent();
+        }
+    }
+}

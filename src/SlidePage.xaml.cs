@@ -1,0 +1,10 @@
+namespace MinnanoMeishi
+{
+    public partial class SlidePage : CustomContentPage
+    {
+        public SlidePage()
+        {
+            InitializeComponent();
+        }
+    }
+}
