@@ -51,16 +51,16 @@ namespace MinnanoMeishi
         public static string[] UseTopPageActionSheetChoice = { "テンプレートから作成", "イラスト（横）", "イラスト（縦）" };
 
         /// <summary>
-        /// 文字色・縁取り色（ID, 色）。サーバーの文字画像作成と同じID
+        /// 文字色・縁取り色（ID, 色）。サーバーの文字画像作成と同じID。一覧は黒から
         /// </summary>
         public static Dictionary<int, Color> ColorList = new Dictionary<int, Color>
         {
-            { 1, ColorManager.ObjColorBlack },
-            { 2, ColorManager.ObjColorGray },
-            { 3, ColorManager.ObjColorRed },
-            { 4, ColorManager.White },
-            { 5, ColorManager.ObjColorOrange },
-            { 6, ColorManager.ObjColorYellow },
+            { 2, ColorManager.ObjColorBlack },
+            { 1, ColorManager.White },
+            { 3, ColorManager.ObjColorGray },
+            { 4, ColorManager.ObjColorYellow },
+            { 5, ColorManager.ObjColorRed },
+            { 6, ColorManager.ObjColorOrange },
             { 7, ColorManager.ObjColorLime },
             { 8, ColorManager.ObjColorGreen },
             { 9, ColorManager.ObjColorBlueGreen },
@@ -85,6 +85,8 @@ namespace MinnanoMeishi
             { 1, "font_sample_1.png" },
             { 2, "font_sample_2.png" },
             { 3, "font_sample_3.png" },
+            { 4, "font_sample_4.png" },
+            { 5, "font_sample_5.png" },
         };
 
         /// <summary>

@@ -1483,7 +1483,7 @@ namespace MinnanoMeishi
         /// Blocks until the stamp catalogue arrives and returns every stamp from every category as
         /// one flat list. On failure the list is empty.
         /// </summary>
-        List<RespGetStamp.StampList> GetStampData()
+        internal static List<RespGetStamp.StampList> GetStampData()
         {
             List<RespGetStamp.StampList> stampList = new List<RespGetStamp.StampList>();
 
@@ -1523,7 +1523,7 @@ namespace MinnanoMeishi
         /// Same as GetStampData, for shapes. An empty list means no shape can be matched in
         /// SetEditTemplateData.
         /// </summary>
-        List<RespGetShape.ShapeList> GetShapeData()
+        internal static List<RespGetShape.ShapeList> GetShapeData()
         {
             List<RespGetShape.ShapeList> shapeList = new List<RespGetShape.ShapeList>();
 
@@ -1564,7 +1564,7 @@ namespace MinnanoMeishi
         /// the temp copies made just before. Shapes and stamps point at catalogue files. With no
         /// match, Image is left unchanged.
         /// </summary>
-        EditTemplateItem SetEditTemplateData(EditTemplateItem item, List<RespGetStamp.StampList> stampList, List<RespGetShape.ShapeList> shapeList)
+        internal static EditTemplateItem SetEditTemplateData(EditTemplateItem item, List<RespGetStamp.StampList> stampList, List<RespGetShape.ShapeList> shapeList)
         {
             if (item.Type == 2)
             {
@@ -1742,7 +1742,7 @@ namespace MinnanoMeishi
         /// Asks the server to render a text item. A non-zero status is retried once after 1 second,
         /// and the second reply is returned whatever its status.
         /// </summary>
-        async Task<RespCreateObjectImage> GetTextImage(EditTemplateItem item, int cardDirection)
+        internal static async Task<RespCreateObjectImage> GetTextImage(EditTemplateItem item, int cardDirection)
         {
             // テキスト画像作成
             ReqCreateObjectImage req = new ReqCreateObjectImage()
