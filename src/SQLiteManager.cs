@@ -46,6 +46,9 @@ namespace MinnanoMeishi
                     SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create | SQLiteOpenFlags.FullMutex, storeDateTimeAsTicks: true);
                 // A locked database is retried for up to one second before SQLite reports busy.
                 conn.BusyTimeout = TimeSpan.FromSeconds(1);
+                // Write-ahead logging, as on the phone: the -wal and -shm files that GetSqliteFiles
+                // sends exist while the connection is open.
+                conn.EnableWriteAheadLogging();
             }
             return conn;
         }
