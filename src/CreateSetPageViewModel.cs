@@ -296,7 +296,7 @@ namespace MinnanoMeishi
                     ProcessManager.CanInvoke(async () =>
                     {
                         //合計枚数が40枚の場合のみ実行可能
-                        if (OrderCount != 40)
+                        if (OrderCount != Constants.CardNumberInSet)
                         {
                             await Application.Current.MainPage.DisplayAlert("セットが完成していません", null, "閉じる");
                             // Releases the CanInvoke guard on the early return so the button stays

@@ -4,7 +4,8 @@ using Xamarin.Forms;
 namespace MinnanoMeishi
 {
     /// <summary>
-    /// Page base: tells its view-model when it appears and disappears, and carries the navigation
+    /// Page base: tells its view-model when it appears and disappears (a view shown over it by
+    /// IModalViewService does neither), and carries the navigation
     /// bar settings that the navigation renderer reads.
     /// </summary>
     public class CustomContentPage : ContentPage
@@ -66,13 +67,19 @@ namespace MinnanoMeishi
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            (BindingContext as ViewModelBase)?.OnEntry();
+            if (!ModalViewService.IsShowing)
+            {
+                (BindingContext as ViewModelBase)?.OnEntry();
+            }
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            (BindingContext as ViewModelBase)?.OnExit();
+            if (!ModalViewService.IsShowing)
+            {
+                (BindingContext as ViewModelBase)?.OnExit();
+            }
         }
     }
 }

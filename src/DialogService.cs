@@ -8,7 +8,7 @@ using Xamarin.Forms;
 namespace MinnanoMeishi
 {
     /// <summary>
-    /// Alerts and the loading dialog on the page shown, built on Xamarin.Forms.
+    /// Alerts and the loading indicator on the page shown, built on Xamarin.Forms.
     /// </summary>
     public class DialogService : IDialogService
     {
@@ -47,41 +47,26 @@ namespace MinnanoMeishi
             return new Dictionary<bool, string> { { text != null, text ?? "" } };
         }
 
+        /// <summary>
+        /// The page shows the platform's busy indicator; the page stays where it is.
+        /// </summary>
         public void ProgressDialogShow(string text = null)
         {
-            Device.BeginInvokeOnMainThread(async () =>
+            Device.BeginInvokeOnMainThread(() =>
             {
-                if (progressPage != null)
-                {
-                    return;
-                }
-                progressPage = new ContentPage
-                {
-                    BackgroundColor = ColorManager.TranslucentBlack,
-                    Content = new StackLayout
-                    {
-                        VerticalOptions = LayoutOptions.Center,
-                        Children =
-                        {
-                            new ActivityIndicator { IsRunning = true, Color = Color.White },
-                            new Label { Text = text ?? "", TextColor = Color.White, HorizontalOptions = LayoutOptions.Center },
-                        },
-                    },
-                };
-                await Application.Current.MainPage.Navigation.PushModalAsync(progressPage, false);
+                progressPage = CurrentPage();
+                progressPage.IsBusy = true;
             });
         }
 
         public void ProgressDialogClose()
         {
-            Device.BeginInvokeOnMainThread(async () =>
+            Device.BeginInvokeOnMainThread(() =>
             {
-                Page page = progressPage;
-                progressPage = null;
-                INavigation navigation = Application.Current.MainPage.Navigation;
-                if (page != null && navigation.ModalStack.LastOrDefault() == page)
+                if (progressPage != null)
                 {
-                    await navigation.PopModalAsync(false);
+                    progressPage.IsBusy = false;
+                    progressPage = null;
                 }
             });
         }

@@ -15,6 +15,12 @@ namespace MinnanoMeishi
     {
         private readonly Stack<Page> shownPages = new Stack<Page>();
 
+        /// <summary>
+        /// True while a view is shown. The page beneath stays the current screen, so it does not
+        /// tell its view-model that it left or came back.
+        /// </summary>
+        public static bool IsShowing { get; private set; }
+
         public Task Show(View formsView)
         {
             return Device.InvokeOnMainThreadAsync(async () =>
@@ -22,6 +28,7 @@ namespace MinnanoMeishi
                 ContentPage page = new ContentPage { BackgroundColor = Color.Transparent, Content = formsView };
                 NavigationPage.SetHasNavigationBar(page, false);
                 shownPages.Push(page);
+                IsShowing = true;
                 await Application.Current.MainPage.Navigation.PushModalAsync(page, false);
             });
         }
@@ -40,6 +47,7 @@ namespace MinnanoMeishi
                 {
                     await navigation.PopModalAsync(false);
                 }
+                IsShowing = shownPages.Count > 0;
             });
         }
     }

@@ -119,7 +119,7 @@ namespace MinnanoMeishi
                 modelCart.FrontCardBase = cardBaseFront;
                 modelCart.BackCardBase = cardBaseBack;
                 //セットにすでに入っていたらそのまま
-                if(!isModal && setId < 1 )
+                if(!isModal && new SetBaseManager().GetItemsSetId(setId).Any(w => w.CardID == card.ID))
                 {
                     modelCart.IsSelected = true;
                     modelCart.SelectNumber = i;
@@ -394,6 +394,8 @@ namespace MinnanoMeishi
                             }
                             
 
+                            // A row's setter counts only the rows added before it, so the total is taken again.
+                            vm.UpdateOrderCountCmd.Execute(null);
                             //セットの編集画面に必要な情報をいれる
                             double scrollViewHeights = 0;
                             foreach(var value in vm.ItemsSource)

@@ -1756,7 +1756,7 @@ namespace MinnanoMeishi
                 fillColorId = item.TextColorID,
                 positionId = item.TextPositionID,
                 text = item.Text,
-                relativeCharacter = item.TextDecorationType,
+                relativeCharacter = item.TextDecorationType == 1 ? 0 : 1,
                 relativeCharacterColorId = item.TextEdgeColorID
             };
 
@@ -2257,6 +2257,8 @@ namespace MinnanoMeishi
 
                                 vm.ItemsSource.Add(tmp);
                             }
+                            // Each row's setter counted only the rows added before it, so the total is taken again.
+                            vm.UpdateOrderCountCmd.Execute(null);
 
                             double tmpListHeight = 0;
                             foreach (CreateSetPageViewModel.ListItem i in vm.ItemsSource)

@@ -111,7 +111,7 @@ public class Imaging
         else
         {
             widths = lines.Select(l => Measure(l, tf, size)).ToArray();
-            contentW = widths.Max() + 2 * pad; contentH = lines.Length * size * LineSpacing + 2 * pad;
+            contentW = widths.Max() + 2 * pad; contentH = ((lines.Length - 1) * LineSpacing + 1) * size + 2 * pad;
         }
 
         double wMm = q.Width > 0 ? q.Width : Math.Round(Math.Ceiling(contentW) / PxPerMm, 2);

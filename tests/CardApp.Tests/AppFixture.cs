@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using MinnanoMeishi;
 using StandIn.Host;
@@ -36,9 +37,16 @@ namespace CardApp.Tests
             {
                 Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("cardapp-home").FullName);
             }
+            // A new process on the phone: the app's statics start over.
             SQLiteManager.Instance = null;
             DeviceInfoManager.Instance = null;
             ProcessManager.OnComplete();
+            if (Phone.App != null)
+            {
+                var modalViews = (ModalViewService)Xamarin.Forms.DependencyService.Get<IModalViewService>();
+                typeof(ModalViewService).GetProperty(nameof(ModalViewService.IsShowing)).SetValue(null, false);
+                typeof(ModalViewService).GetField("shownPages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(modalViews, new System.Collections.Generic.Stack<Xamarin.Forms.Page>());
+            }
             Phone.Start(push);
             return Phone;
         }
@@ -51,6 +59,25 @@ namespace CardApp.Tests
             Start();
             Phone.Do("tap はじめる");
             Phone.Do("tap 閉じる");
+            return Phone;
+        }
+
+        /// <summary>
+        /// From TopPage: 作成, a front, a back, the details typed, on to the card editor.
+        /// </summary>
+        public Phone OpenEditor(string name, string company, string tel, int front = 2)
+        {
+            Phone.Do("tap 作成");
+            Phone.Do("item TempList " + front);
+            Phone.Do("tap このデザインにする");
+            Phone.Do("item TempList 0");
+            Phone.Do("tap このデザインにする");
+            Phone.Do("type NameEntry " + name);
+            Phone.Do("type Group1Entry " + company);
+            Phone.Do("type Tel1Entry " + tel);
+            Phone.Do("tap 次へ");
+            Phone.Do("tap 今後表示しない");
+            Phone.Do("tap OK");
             return Phone;
         }
 

@@ -3,7 +3,11 @@ namespace MinnanoMeishi
     /// <summary>
     /// 複数名刺のセット作成画面（CreateSetPageViewModel）
     /// </summary>
-    public class CreateSetPage : CustomContentPage
+    public partial class CreateSetPage : CustomContentPage
     {
+        public CreateSetPage()
+        {
+            InitializeComponent();
+        }
     }
 }

@@ -3,7 +3,11 @@ namespace MinnanoMeishi
     /// <summary>
     /// セットにする名刺の選択画面（SetSelectPageViewModel）
     /// </summary>
-    public class SetSelectPage : CustomContentPage
+    public partial class SetSelectPage : CustomContentPage
     {
+        public SetSelectPage()
+        {
+            InitializeComponent();
+        }
     }
 }
