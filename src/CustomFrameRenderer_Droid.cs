@@ -8,7 +8,9 @@ using Android.Widget;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Android.Graphics;
+using Resource = MinnanoMeishi.Droid.Resource;
 
+[assembly: ExportRenderer(typeof(MinnanoMeishi.CustomFrame), typeof(MinnanoMeishi.CustomFrameRenderer_Droid))]
 namespace MinnanoMeishi
 {
     public class CustomFrameRenderer_Droid : Xamarin.Forms.Platform.Android.FrameRenderer

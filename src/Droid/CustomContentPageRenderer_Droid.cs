@@ -16,6 +16,7 @@ using AColor = Android.Graphics.Color;
 using LayoutParams = Android.Views.ViewGroup.LayoutParams;
 using AView = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(MinnanoMeishi.CustomContentPage), typeof(MinnanoMeishi.Droid.CustomContentPageRenderer_Droid))]
 namespace MinnanoMeishi.Droid
 {
     /// <summary>

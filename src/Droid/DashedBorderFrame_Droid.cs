@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using System;
 
+[assembly: ExportRenderer(typeof(MinnanoMeishi.DashedBorderFrame), typeof(MinnanoMeishi.Droid.DashedBorderFrame_Droid))]
 namespace MinnanoMeishi.Droid
 {
     /// <summary>

@@ -20,6 +20,7 @@ using Android.Graphics.Drawables;
 using Android.Runtime;
 using Color = Android.Graphics.Color;
 
+[assembly: Xamarin.Forms.Dependency(typeof(MinnanoMeishi.Droid.DeviceService_Droid))]
 namespace MinnanoMeishi.Droid
 {
     /// <summary>

@@ -16,6 +16,7 @@ using AView = Android.Views.View;
 using ResourceManager = Xamarin.Forms.Platform.Android.ResourceManager;
 using Toolbar = AndroidX.AppCompat.Widget.Toolbar;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(MinnanoMeishi.Droid.NavigationPageRenderer_Droid))]
 namespace MinnanoMeishi.Droid
 {
     /// <summary>

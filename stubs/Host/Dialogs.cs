@@ -22,7 +22,8 @@ namespace StandIn.Host
         /// <summary>AlertArguments, ActionSheetArguments or PromptArguments.</summary>
         public object Arguments { get; }
 
-        public string Kind => Arguments is AlertArguments ? "alert" : Arguments is ActionSheetArguments ? "actionsheet" : "prompt";
+        public string Kind => Arguments is AlertArguments ? "alert" : Arguments is ActionSheetArguments ? "actionsheet"
+            : Arguments is PhotoPickRequest ? "photo-picker" : "prompt";
 
         public string Title => (Arguments as AlertArguments)?.Title ?? (Arguments as ActionSheetArguments)?.Title ?? (Arguments as PromptArguments)?.Title;
 
@@ -49,6 +50,10 @@ namespace StandIn.Host
                         if (p.Accept != null) list.Add(p.Accept);
                         if (p.Cancel != null) list.Add(p.Cancel);
                         break;
+                    case PhotoPickRequest _:
+                        list.Add("photo <file path>");
+                        list.Add("photo cancel");
+                        break;
                 }
                 return list;
             }
@@ -73,7 +78,8 @@ namespace StandIn.Host
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => Add(args));
         }
 
-        private void Add(object args)
+        /// <summary>Opens a dialog (the messages above, or the photo picker).</summary>
+        internal void Add(object args)
         {
             lock (_lock) _pending.Add(new PendingDialog(args));
             _main.MarkActivity();
@@ -141,12 +147,32 @@ namespace StandIn.Host
                         resolve = () => p.SetResult(result);
                         break;
                     }
+                case PhotoPickRequest _:
+                    return "the photo picker is open: photo <file path> or photo cancel";
                 default:
                     return "unknown dialog";
             }
             lock (_lock) _pending.Remove(dialog);
             _main.MarkActivity();
             Task.Run(resolve);
+            return null;
+        }
+
+        /// <summary>Answers the open photo picker: a file's path, or null for cancel. Returns
+        /// an error message, or null.</summary>
+        public string AnswerPhoto(string path)
+        {
+            PendingDialog dialog;
+            lock (_lock)
+            {
+                dialog = _pending.LastOrDefault(d => d.Arguments is PhotoPickRequest);
+                if (dialog == null) return "no photo picker is open";
+                if (_pending[_pending.Count - 1] != dialog) return "a dialog is open above the photo picker: answer it first";
+                _pending.Remove(dialog);
+            }
+            _main.MarkActivity();
+            var request = (PhotoPickRequest)dialog.Arguments;
+            Task.Run(() => request.SetResult(path));
             return null;
         }
 

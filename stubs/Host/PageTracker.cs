@@ -160,6 +160,26 @@ namespace StandIn.Host
             var area = _area();
             if (chain[0].Bounds != area) chain[0].Layout(area);
             foreach (var nav in chain.OfType<NavigationPage>()) PlaceBelowToolbar(nav);
+            LayoutPending(chain[chain.Count - 1]);
+        }
+
+        /// <summary>As the renderers' next layout pass: a page or layout with shown children that
+        /// were never laid out (Xamarin.Forms skips a layout while any view in it has no renderer
+        /// yet, e.g. views added later) lays its children out again; parents first.</summary>
+        private static void LayoutPending(Element element)
+        {
+            if (element is VisualElement ve)
+            {
+                if (!ve.IsVisible) return;
+                if ((element is Layout || element is Page) && ve.Width > 0 && ve.Height > 0
+                    && ((IElementController)element).LogicalChildren.OfType<VisualElement>().Any(c => c.IsVisible && c.Width < 0 && c.Height < 0))
+                {
+                    if (element is Layout layout) layout.ForceLayout();
+                    else ((Page)element).ForceLayout();
+                }
+            }
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+                LayoutPending(child);
         }
 
         /// <summary>As the navigation renderer does: the NavigationPage's ContainerArea is the

@@ -1,7 +1,8 @@
 // Stands in for the Android phone as a whole: MainActivity.OnCreate's start of the app
 // (display size into DisplaySizeManager, the push type, new App, OnStart), the Xamarin.Forms
 // Android platform (Forms.Init: platform services, system styles, idiom, device info; the
-// renderers' part: IsPlatformEnabled, layout, Appearing, dialogs, focus, picker dialogs) and
+// renderers' part: IsPlatformEnabled, layout, Appearing, dialogs, focus, picker dialogs; the
+// WebView in WebViewRenderer.cs, gestures in Gestures.cs, the photo picker in PhotoPicker.cs) and
 // the user's finger, as typed commands. Tests use it in-process through Phone.Instance.
 using System;
 using System.IO;
@@ -38,6 +39,7 @@ namespace StandIn.Host
         private readonly Dialogs _dialogs;
         private readonly PageTracker _tracker;
         private readonly HttpWatch _http;
+        private readonly WebViews _web;
         private readonly ConditionalWeakTable<VisualElement, object> _focusHooked = new ConditionalWeakTable<VisualElement, object>();
         private ItemCache _cache;
         private PlatformServices _services;
@@ -52,6 +54,9 @@ namespace StandIn.Host
             _tracker = new PageTracker(MainThread, () => PageArea);
             _cache = new ItemCache(_tracker);
             _http = new HttpWatch(MainThread);
+            _web = new WebViews(MainThread, Notice,
+                () => new Size(DisplayWidth, DisplayHeight - StatusBarHeight - PageTracker.ToolbarHeight), () => Density);
+            ScreenWalker.WebPageLines = view => _web.For(view)?.ScreenLines();
             SettleMs = IntSetting("CARDAPP_SETTLE_MS", 300);
             MaxWaitMs = IntSetting("CARDAPP_MAX_WAIT_MS", 30000);
         }
@@ -134,9 +139,16 @@ namespace StandIn.Host
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             DependencyService.Register<IDeviceService, DeviceService>();
             DeviceService.Notice = Notice;
+            // Plugin.Media's photo picker: answered with the photo command.
+            Plugin.Media.CrossMedia.Current = new PhotoPicker(_dialogs);
             _dialogs.Subscribe();
             _http.Start();
-            _tracker.ElementEnabled = HookFocus;
+            _tracker.ElementEnabled = element =>
+            {
+                HookFocus(element);
+                // A WebView's renderer: a tab of the phone's Chromium.
+                if (element is WebView webView) _web.Attach(webView);
+            };
             _platformReady = true;
         }
 
@@ -151,6 +163,8 @@ namespace StandIn.Host
             NotOnMainThread();
             lock (_lock)
             {
+                // The old app's WebViews and their browser go with it.
+                _web.Shutdown();
                 MainThread.Invoke(() =>
                 {
                     SetUpPlatform();
@@ -194,14 +208,17 @@ namespace StandIn.Host
         private bool Settle()
         {
             bool settled = MainThread.WaitQuiet(SettleMs, MaxWaitMs, () => _dialogs.Any || _openPicker != null,
-                () => _http.InFlight > 0 || (_services != null && _services.TimerDueWithin(TimerWaitMs)));
-            if (!settled) Notice("* still busy after " + MaxWaitMs + " ms" + (_http.InFlight > 0 ? " (" + _http.InFlight + " request(s) in flight)" : ""));
+                () => _http.InFlight > 0 || _web.Busy || (_services != null && _services.TimerDueWithin(TimerWaitMs)));
+            if (!settled) Notice("* still busy after " + MaxWaitMs + " ms" + (_http.InFlight > 0 ? " (" + _http.InFlight + " request(s) in flight)" : "")
+                + (_web.Busy ? " (a web page is loading)" : ""));
             return settled;
         }
 
         /// <summary>The screen as text (without waiting or taking notices).</summary>
         public string Screen()
         {
+            // The shown web pages are read first, off the main thread (the browser may need it).
+            if (!MainThread.IsCurrent) _web.RefreshSnapshots(3000);
             string text = null;
             if (!MainThread.IsBusy || MainThread.IsCurrent)
             {
@@ -234,6 +251,7 @@ namespace StandIn.Host
                 _tracker.EnableTree(chain[0]);
                 _tracker.LayoutShown(chain);
             }
+            if (onMain) _web.Prune(IsInApp);
             var sb = new StringBuilder();
             if (chain.Count == 0)
             {
@@ -300,6 +318,13 @@ namespace StandIn.Host
             }
             foreach (var d in _dialogs.Pending)
             {
+                if (d.Arguments is PhotoPickRequest)
+                {
+                    sb.Append(d.Kind);
+                    foreach (var b in d.Buttons) sb.Append(" [").Append(b).Append(']');
+                    sb.Append('\n');
+                    continue;
+                }
                 sb.Append(d.Kind).Append(' ').Append(ScreenWalker.Quote(d.Title));
                 if (d.Message != null) sb.Append(": ").Append(ScreenWalker.Quote(d.Message));
                 if (d.Arguments is PromptArguments pa)
@@ -311,6 +336,22 @@ namespace StandIn.Host
                 sb.Append('\n');
             }
             return sb.ToString();
+        }
+
+        /// <summary>True while the element is part of the running app (its page not popped or replaced).</summary>
+        private bool IsInApp(Element element)
+        {
+            var app = _tracker.App;
+            if (app == null) return false;
+            var top = element;
+            while (top.Parent != null) top = top.Parent;
+            return ReferenceEquals(top, app) || (top is Page page && app.NavigationProxy.ModalStack.Contains(page));
+        }
+
+        /// <summary>Closes the phone's browser (the host exits).</summary>
+        public void Close()
+        {
+            _web.Shutdown();
         }
 
         /// <summary>A bindable property of the page by name (e.g. CustomContentPage's
@@ -360,9 +401,9 @@ namespace StandIn.Host
         // ---------------------------------------------------------------- commands
 
         /// <summary>
-        /// Runs one command (see README: tap, type, pick, item, answer, back, backkey, tab, wait,
-        /// screen, quit), waits for the app to settle and returns the notices, any error line
-        /// ("! …") and the screen.
+        /// Runs one command (see README: tap, type, pick, item, answer, back, backkey, tab, touch,
+        /// pan, pinch, tapview, photo, web, wait, screen, quit), waits for the app to settle and
+        /// returns the notices, any error line ("! …") and the screen.
         /// </summary>
         public string Do(string command)
         {
@@ -389,6 +430,16 @@ namespace StandIn.Host
                     case "answer":
                         error = Answer(rest);
                         break;
+                    case "photo":
+                        error = Photo(rest);
+                        break;
+                    case "web":
+                        error = Web(rest);
+                        break;
+                    case "touch":
+                    case "pan":
+                    case "pinch":
+                    case "tapview":
                     case "tap":
                     case "type":
                     case "pick":
@@ -399,7 +450,7 @@ namespace StandIn.Host
                         error = OnMain(() => Touch(verb, rest));
                         break;
                     default:
-                        error = "unknown command \"" + verb + "\" (tap, type, pick, item, answer, back, backkey, tab, wait, screen, quit)";
+                        error = "unknown command \"" + verb + "\" (tap, type, pick, item, answer, back, backkey, tab, touch, pan, pinch, tapview, photo, web, wait, screen, quit)";
                         break;
                 }
                 if (App == null) return (error != null ? "! " + error + "\n" : "") + "(no app: call Start first)\n";
@@ -455,6 +506,46 @@ namespace StandIn.Host
             return result;
         }
 
+        /// <summary>photo &lt;file path&gt; | photo cancel: answers the open photo picker.</summary>
+        private string Photo(string rest)
+        {
+            if (!_dialogs.Pending.Any(d => d.Arguments is PhotoPickRequest)) return "no photo picker is open";
+            var typed = (rest ?? "").Trim();
+            if (typed == "cancel") return _dialogs.AnswerPhoto(null);
+            var problem = PhotoPicker.Check(typed, out var path);
+            return problem ?? _dialogs.AnswerPhoto(path);
+        }
+
+        /// <summary>web link|fill|submit|js …: on the shown page's (first) WebView, in its
+        /// browser tab; this thread waits, the app hears of it on the main thread.</summary>
+        private string Web(string rest)
+        {
+            rest = (rest ?? "").Trim();
+            int sp = rest.IndexOf(' ');
+            var sub = (sp < 0 ? rest : rest.Substring(0, sp)).ToLowerInvariant();
+            var args = sp < 0 ? "" : rest.Substring(sp + 1);
+            if (sub.Length == 0) return "web link|fill|submit|js …";
+            if (App == null) return "no app";
+            WebView view = null;
+            string problem = null;
+            bool done = MainThread.Invoke(() =>
+            {
+                if (_dialogs.Any || _openPicker != null)
+                {
+                    problem = "a dialog is open: answer it first";
+                    return;
+                }
+                var leaf = _tracker.CurrentChain().LastOrDefault();
+                view = leaf == null ? null : ScreenWalker.Walk(leaf, _cache).Select(n => n.Element).OfType<WebView>().FirstOrDefault();
+            }, 5000);
+            if (!done) return "the main thread is busy";
+            if (problem != null) return problem;
+            if (view == null) return "no web view on the screen";
+            var renderer = _web.For(view);
+            if (renderer == null) return "the web view has no renderer yet";
+            return renderer.Command(sub, args, Math.Max(5000, Math.Min(MaxWaitMs, 30000)));
+        }
+
         private string Answer(string text)
         {
             if (!_dialogs.Any && _openPicker != null)
@@ -480,6 +571,10 @@ namespace StandIn.Host
                 case "back": return Back(chain);
                 case "backkey": return BackKey(chain);
                 case "tab": return Tab(chain, rest);
+                case "touch": return Gestures.Touch(leaf, nodes, rest);
+                case "pan": return Gestures.Pan(MainThread, leaf, nodes, rest);
+                case "pinch": return Gestures.Pinch(MainThread, leaf, nodes, rest);
+                case "tapview": return Gestures.TapView(leaf, nodes, rest);
             }
             return "unknown command";
         }
@@ -555,6 +650,8 @@ namespace StandIn.Host
                     ((IMenuItemController)item).Activate();
                     return null;
                 }
+                if (nodes.Any(n => n.Kind == "web" && n.Text.IndexOf(ScreenWalker.Quote(t), StringComparison.Ordinal) >= 0))
+                    return "\"" + t + "\" is in the web page: use web link / web fill / web submit";
                 return "nothing called \"" + t + "\" on the screen";
             }
             return TapElement(nodes, node.Element, Label(node));
@@ -781,6 +878,8 @@ namespace StandIn.Host
                 return null;
             }
             var alert = _dialogs.Pending.LastOrDefault();
+            if (alert != null && alert.Arguments is PhotoPickRequest)
+                return _dialogs.AnswerPhoto(null);
             if (alert != null)
                 return "the dialog is not dismissed by the back key here: answer it";
             var root = chain.FirstOrDefault();

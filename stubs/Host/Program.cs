@@ -77,6 +77,8 @@ namespace StandIn.Host
                 Console.Out.Flush();
                 if (phone.QuitRequested) break;
             }
+            // The phone's browser (the WebViews' Chromium) ends with the run.
+            phone.Close();
             return 0;
         }
 

@@ -37,6 +37,9 @@ namespace StandIn.Host
         private static readonly MethodInfo NameOfMethod =
             typeof(NameScope).GetMethod("NameOf", BindingFlags.Instance | BindingFlags.NonPublic);
 
+        /// <summary>The lines of a WebView's page (its renderer's reading), set by the phone.</summary>
+        internal static Func<WebView, List<string>> WebPageLines;
+
         private readonly ItemCache _cache;
         private readonly List<ScreenNode> _nodes = new List<ScreenNode>();
         private int _lists;
@@ -198,6 +201,11 @@ namespace StandIn.Host
                         var src = web.Source is UrlWebViewSource u ? "url=" + u.Url
                             : web.Source is HtmlWebViewSource h ? "html " + Quote(Shorten(h.Html)) : "(blank)";
                         Add(web, "webview", null, depth, Decor(web, "webview " + src));
+                        // The page in its browser tab: title, text, links, fields, buttons.
+                        var page = WebPageLines?.Invoke(web);
+                        if (page != null)
+                            foreach (var line in page)
+                                _nodes.Add(new ScreenNode { Kind = "web", Text = line, Depth = depth + 1, Line = line });
                         return;
                     }
                 case ListView list:
