@@ -249,6 +249,7 @@ double materialMinimumSize = 3d;
 										if (editTemplateItemViewItem.TemplateItemData == SelectedItem) {
 											try {
 												editTemplateItemView.ImageRotation = double.Parse(pm.ToString());
+												editTemplateItemView.TemplateItemData.Angle = 360 - editTemplateItemView.ImageRotation;
 
 											} catch (Exception) {
 											}
@@ -349,6 +350,7 @@ double materialMinimumSize = 3d;
 								if (editTemplateItemViewItem.TemplateItemData == SelectedItem) {
 									try {
 										editTemplateItemViewItem.ImageRotation = double.Parse(pm.ToString());
+										editTemplateItemViewItem.TemplateItemData.Angle = 360 - editTemplateItemViewItem.ImageRotation;
 
 									} catch (Exception) {
 									}

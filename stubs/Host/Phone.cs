@@ -131,7 +131,6 @@ namespace StandIn.Host
             var services = _services = new PlatformServices(MainThread, Notice, () => new[] { typeof(MinnanoMeishi.App).Assembly, typeof(Phone).Assembly });
             services.QuitRequested += () => QuitRequested = true;
             Device.PlatformServices = services;
-            Device.PlatformInvalidator = new NoOpInvalidator();
             Device.Info = new PhoneDeviceInfo(DisplayWidth, DisplayHeight, Density);
             Device.SetIdiom(TargetIdiom.Phone);
             Device.SetFlowDirection(FlowDirection.LeftToRight);
@@ -443,6 +442,7 @@ namespace StandIn.Host
                     case "tap":
                     case "type":
                     case "pick":
+                    case "slide":
                     case "item":
                     case "back":
                     case "backkey":
@@ -450,7 +450,7 @@ namespace StandIn.Host
                         error = OnMain(() => Touch(verb, rest));
                         break;
                     default:
-                        error = "unknown command \"" + verb + "\" (tap, type, pick, item, answer, back, backkey, tab, touch, pan, pinch, tapview, photo, web, wait, screen, quit)";
+                        error = "unknown command \"" + verb + "\" (tap, type, pick, slide, item, answer, back, backkey, tab, touch, pan, pinch, tapview, photo, web, wait, screen, quit)";
                         break;
                 }
                 if (App == null) return (error != null ? "! " + error + "\n" : "") + "(no app: call Start first)\n";
@@ -567,6 +567,7 @@ namespace StandIn.Host
                 case "tap": return Tap(nodes, leaf, rest);
                 case "type": return TypeInto(nodes, rest);
                 case "pick": return Pick(nodes, rest);
+                case "slide": return Slide(nodes, rest);
                 case "item": return Item(nodes, rest);
                 case "back": return Back(chain);
                 case "backkey": return BackKey(chain);
@@ -794,6 +795,24 @@ namespace StandIn.Host
             var picker = (Picker)node.Element;
             if (!picker.IsEnabled) return Label(node) + " is disabled";
             return ChoosePickerItem(picker, choice);
+        }
+
+        /// <summary>Drags a slider to a value, as its renderer does (clamped to its range).</summary>
+        private string Slide(List<ScreenNode> nodes, string rest)
+        {
+            rest = (rest ?? "").Trim();
+            int sp = rest.LastIndexOf(' ');
+            if (sp < 0 || !double.TryParse(rest.Substring(sp + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out var value))
+                return "slide needs a slider and a value";
+            var target = rest.Substring(0, sp);
+            var node = Find(nodes, target, n => n.Kind == "slider");
+            if (node == null) return "no slider \"" + Unquote(target) + "\" on the screen";
+            var slider = (Slider)node.Element;
+            if (!slider.IsEnabled) return Label(node) + " is disabled";
+            ((ISliderController)slider).SendDragStarted();
+            ((IElementController)slider).SetValueFromRenderer(Slider.ValueProperty, Math.Max(slider.Minimum, Math.Min(slider.Maximum, value)));
+            ((ISliderController)slider).SendDragCompleted();
+            return null;
         }
 
         private string ChoosePickerItem(Picker picker, string choice)

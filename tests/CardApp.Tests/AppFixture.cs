@@ -81,6 +81,16 @@ namespace CardApp.Tests
             return Phone;
         }
 
+        /// <summary>
+        /// From TopPage: a new card made and saved into My cards.
+        /// </summary>
+        public Phone MakeCard(string name, int front = 2)
+        {
+            OpenEditor(name, "株式会社ビジネス", "03-1234-5678", front);
+            Phone.Do("tap 保存");
+            return Phone;
+        }
+
         public void Dispose()
         {
             Server.DisposeAsync().AsTask().Wait();

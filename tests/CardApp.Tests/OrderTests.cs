@@ -1,0 +1,76 @@
+using System.Linq;
+using System.Net.Http;
+using MinnanoMeishi;
+using Xunit;
+
+namespace CardApp.Tests
+{
+    [Collection("app")]
+    public class OrderTests
+    {
+        readonly AppFixture app;
+
+        public OrderTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// The cart holds a one-card set and a mixed set of two cards; the cart tab is open.
+        /// </summary>
+        StandIn.Host.Phone CartWithTwoSets()
+        {
+            var phone = app.StartOnTopPage();
+            app.MakeCard("佐藤 一郎");
+            app.MakeCard("高橋 次郎");
+            phone.Do("tap カート");
+            phone.Do("tap 1種類で追加");
+            phone.Do("tap 今後表示しない");
+            phone.Do("tap OK");
+            phone.Do("item CardList 0");
+            phone.Do("tap 組み合わせて追加");
+            phone.Do("item CardList 0");
+            phone.Do("item CardList 1");
+            phone.Do("tap 決定");
+            phone.Do("tap 保存");
+            return phone;
+        }
+
+        [Fact]
+        public void CartIsOrderedAndTheCustomerIsKeptForTheNextOrder()
+        {
+            var phone = CartWithTwoSets();
+            phone.Do("tap 注文へ進む");
+            var screen = phone.Do("tap データを送信");
+            Assert.Contains("合計（2セット・税込）", screen);
+
+            phone.Do("web link お客様情報の入力へ");
+            phone.Do("web fill name 山田 太郎");
+            phone.Do("web fill mail taro@example.com");
+            phone.Do("web fill tel 0312345678");
+            phone.Do("web fill zip 1000001");
+            phone.Do("web fill address 東京都千代田区1-1");
+            phone.Do("web submit お届け先の入力へ");
+            phone.Do("web submit 確認画面へ");
+            screen = phone.Do("web submit 注文を確定する");
+            Assert.Contains("action=end", screen);
+            Assert.Empty(new SetManager().GetCartItems());
+            phone.Do("web link アプリに戻る");
+            Assert.IsType<TopPage>(phone.CurrentPage);
+
+            string history = new HttpClient().GetStringAsync(app.Url + "/app/history/index.php?udid=" + DeviceInfoManager.Instance.Udid).Result;
+            Assert.Contains("セット1", history);
+            Assert.Contains("セット2", history);
+            Assert.Contains("山田 太郎", DeviceInfoManager.Instance.UserDataJson);
+
+            // The next order's customer step comes filled in.
+            phone.Do("tap カート");
+            phone.Do("tap 1種類で追加");
+            phone.Do("item CardList 0");
+            phone.Do("tap 注文へ進む");
+            phone.Do("tap データを送信");
+            screen = phone.Do("web link お客様情報の入力へ");
+            Assert.Contains("value=\"山田 太郎\"", screen);
+        }
+    }
+}
