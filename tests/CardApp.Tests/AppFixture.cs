@@ -91,6 +91,17 @@ namespace CardApp.Tests
             return Phone;
         }
 
+        /// <summary>
+        /// Lets time pass until the page of type T is shown (at most about 20 s).
+        /// </summary>
+        public void WaitForPage<T>()
+        {
+            for (int i = 0; i < 100 && !(Phone.CurrentPage is T); i++)
+            {
+                Phone.Do("wait 200");
+            }
+        }
+
         public void Dispose()
         {
             Server.DisposeAsync().AsTask().Wait();

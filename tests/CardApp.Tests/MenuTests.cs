@@ -16,6 +16,37 @@ namespace CardApp.Tests
         }
 
         [Fact]
+        public void MenuOpensEachPage()
+        {
+            var phone = app.StartOnTopPage();
+            phone.Do("back");
+            foreach (var entry in new[] { "このアプリについて", "利用規約", "プライバシーポリシー", "ライセンス", "特定商取引法に基づく表記" })
+            {
+                var screen = phone.Do("tap " + entry);
+                Assert.Contains("text \"" + entry + "\"", screen);
+                phone.Do("back");
+            }
+            Assert.Contains("アプリをリリースしました", phone.Do("tap お知らせ"));
+            phone.Do("back");
+            Assert.Contains("注文履歴はありません", phone.Do("tap 注文履歴"));
+        }
+
+        [Fact]
+        public void SupportChatKnowsTheUserAndKeepsMessages()
+        {
+            var phone = app.StartOnTopPage();
+            phone.Do("back");
+            var screen = phone.Do("tap サポートチャット");
+            Assert.Contains(DeviceInfoManager.Instance.Udid, screen);
+
+            phone.Do("web fill msg 名刺の注文について");
+            phone.Do("web submit 送信");
+            phone.Do("back");
+            screen = phone.Do("tap サポートチャット");
+            Assert.Contains("名刺の注文について", screen);
+        }
+
+        [Fact]
         public void DebugDataPostUploadsTheDatabase()
         {
             var phone = app.StartOnTopPage();

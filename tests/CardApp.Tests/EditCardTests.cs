@@ -1,0 +1,198 @@
+using System.IO;
+using System.Linq;
+using MinnanoMeishi;
+using SkiaSharp;
+using Xunit;
+
+namespace CardApp.Tests
+{
+    [Collection("app")]
+    public class EditCardTests
+    {
+        readonly AppFixture app;
+
+        public EditCardTests(AppFixture app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// A saved card, opened in the editor with "このまま編集する".
+        /// </summary>
+        StandIn.Host.Phone EditSavedCard()
+        {
+            var phone = app.StartOnTopPage();
+            app.MakeCard("鈴木 花子");
+            phone.Do("item MyCardList 0");
+            phone.Do("tap EditBtn");
+            phone.Do("answer このまま編集する");
+            app.WaitForPage<CardEditPage>();
+            return phone;
+        }
+
+        static CardBase Side(int type) => new CardBaseManager().GetItemsCardId(new CardManager().GetItems().First().ID).Single(b => b.Type == type);
+
+        static EditTemplateItem Item(int type, int attribute) => new EditTemplateItemManager().GetItemsCardBaseId(Side(type).ID).Single(i => i.TextAttribute == attribute);
+
+        [Fact]
+        public void EditedCardReplacesItsThumbnail()
+        {
+            app.StartOnTopPage();
+            app.MakeCard("鈴木 花子");
+            string before = Side(1).ThumbnailImagePath;
+            var phone = app.Phone;
+            phone.Do("item MyCardList 0");
+            phone.Do("tap EditBtn");
+            phone.Do("answer このまま編集する");
+            app.WaitForPage<CardEditPage>();
+            phone.Do("tap 保存");
+
+            Assert.IsType<TopPage>(phone.CurrentPage);
+            Assert.NotEqual(before, Side(1).ThumbnailImagePath);
+            Assert.False(File.Exists(before));
+            Assert.True(File.Exists(Side(1).ThumbnailImagePath));
+        }
+
+        [Fact]
+        public void CardInTheCartIsNotEditedOrDeleted()
+        {
+            var phone = app.StartOnTopPage();
+            app.MakeCard("鈴木 花子");
+            phone.Do("tap カート");
+            phone.Do("tap 1種類で追加");
+            phone.Do("tap OK");
+            phone.Do("item CardList 0");
+            phone.Do("tap マイ名刺");
+            phone.Do("item MyCardList 0");
+
+            Assert.Contains("カートに入っているため編集できません", phone.Do("tap EditBtn"));
+            phone.Do("answer 閉じる");
+            phone.Do("tap DelBtn");
+            phone.Do("answer 削除");
+            Assert.Single(new CardManager().GetItems());
+        }
+
+        [Fact]
+        public void ReselectedFrontTemplateReplacesThatSide()
+        {
+            var phone = app.StartOnTopPage();
+            app.MakeCard("鈴木 花子");
+            int frontTemplate = Side(1).TemplateID;
+            int backTemplate = Side(2).TemplateID;
+            phone.Do("item MyCardList 0");
+            phone.Do("tap EditBtn");
+            phone.Do("answer 表面のテンプレート変更");
+            phone.Do("answer はい");
+            app.WaitForPage<TemplateSelectPage>();
+            phone.Do("item TempList 0");
+            phone.Do("tap このデザインにする");
+            phone.Do("tap 保存");
+
+            Assert.NotEqual(frontTemplate, Side(1).TemplateID);
+            Assert.Equal(backTemplate, Side(2).TemplateID);
+        }
+
+        [Fact]
+        public void ItemsMoveWithinTheDesignLineUnlessTheBleedLineIsUsed()
+        {
+            var phone = EditSavedCard();
+            int company = Constants.TextAttributeList[nameof(CacheInputData.Group1)];
+            phone.Do("touch GestureView 100 25");
+            phone.Do("tapview MeishiView");
+            phone.Do("touch GestureView 100 25");
+            phone.Do("pan MeishiView 30 20");
+            // Dragged far left, the name stops at the design line.
+            phone.Do("touch GestureView 80 65");
+            phone.Do("tapview MeishiView");
+            phone.Do("touch GestureView 80 65");
+            phone.Do("pan MeishiView -25 0");
+            phone.Do("tap 保存");
+
+            var moved = Item(1, company);
+            Assert.True(moved.X > 10 && moved.Y > 6);
+            double designLineX = Item(1, Constants.TextAttributeList[nameof(CacheInputData.Name)]).X;
+            Assert.InRange(designLineX, 3.5, 5);
+        }
+
+        [Fact]
+        public void ResizedTextIsDrawnAgainAtItsNewSize()
+        {
+            var phone = EditSavedCard();
+            int company = Constants.TextAttributeList[nameof(CacheInputData.Group1)];
+            phone.Do("touch GestureView 100 25");
+            phone.Do("tapview MeishiView");
+            phone.Do("touch GestureView 228 31");
+            phone.Do("pan MeishiView -60 8");
+            phone.Do("tap 保存");
+
+            var resized = Item(1, company);
+            Assert.True(resized.Width < 60);
+            using (var image = SKBitmap.Decode(Path.Combine(ContentsManager.GetContentsPath(AppDataFolders.TextImage), resized.ImageName)))
+            {
+                Assert.Equal(resized.Width * 10, image.Width, 0);
+            }
+        }
+
+        [Fact]
+        public void NewTextIsAddedToTheCard()
+        {
+            var phone = EditSavedCard();
+            int before = new EditTemplateItemManager().GetItemsCardBaseId(Side(1).ID).Count();
+            phone.Do("tap TextEditBtn");
+            phone.Do("wait 1500");
+            phone.Do("type TextEntry 新しいテキスト");
+            phone.Do("item TextColorList 4");
+            phone.Do("tap 完了");
+            phone.Do("tap 保存");
+
+            var items = new EditTemplateItemManager().GetItemsCardBaseId(Side(1).ID).ToList();
+            Assert.Equal(before + 1, items.Count);
+            Assert.Contains(items, i => i.Type == 1 && i.Text == "新しいテキスト");
+        }
+
+        [Fact]
+        public void BackgroundPhotoGoesIntoTheCard()
+        {
+            string photo = Path.Combine(Directory.CreateTempSubdirectory("cardapp-photo").FullName, "photo.png");
+            using (var bitmap = new SKBitmap(400, 300))
+            using (var canvas = new SKCanvas(bitmap))
+            {
+                canvas.Clear(SKColors.OrangeRed);
+                File.WriteAllBytes(photo, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            var phone = EditSavedCard();
+            phone.Do("tap BgImgBtn");
+            phone.Do("photo " + photo);
+            phone.Do("pan StaticMeishiView 0 -5");
+            phone.Do("tap 完了");
+            phone.Do("tap 保存");
+
+            var front = Side(1);
+            Assert.True(File.Exists(front.BackgroundPicturePath));
+            Assert.True(File.Exists(front.BackgroundPictureOrgImgPath));
+            using (var thumbnail = SKBitmap.Decode(front.ThumbnailImagePath))
+            {
+                Assert.Contains(thumbnail.Pixels, p => p.Red > 200 && p.Green < 120 && p.Blue < 80);
+            }
+        }
+
+        [Fact]
+        public void CardIsCopiedAndDeletedWithItsFiles()
+        {
+            var phone = app.StartOnTopPage();
+            app.MakeCard("鈴木 花子");
+            phone.Do("item MyCardList 0");
+            Assert.Contains("鈴木 花子_copy", phone.Do("tap CenterBtn"));
+
+            var copy = new CardManager().GetItems().Single(c => c.Name == "鈴木 花子_copy");
+            var files = new CardBaseManager().GetItemsCardId(copy.ID).Select(b => b.ThumbnailImagePath).ToList();
+            Assert.All(files, f => Assert.True(File.Exists(f)));
+            phone.Do("item MyCardList 1");
+            phone.Do("tap DelBtn");
+            phone.Do("answer 削除");
+
+            Assert.DoesNotContain(new CardManager().GetItems(), c => c.ID == copy.ID);
+            Assert.All(files, f => Assert.False(File.Exists(f)));
+        }
+    }
+}
