@@ -1,6 +1,9 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using MinnanoMeishi;
+using SkiaSharp;
 using Xunit;
 
 namespace CardApp.Tests
@@ -71,6 +74,44 @@ namespace CardApp.Tests
             phone.Do("tap データを送信");
             screen = phone.Do("web link お客様情報の入力へ");
             Assert.Contains("value=\"山田 太郎\"", screen);
+        }
+
+        [Fact]
+        public void CancelDuringTheUploadStopsItQuietly()
+        {
+            // A card with a background photo, whose picture is uploaded when ordering.
+            string photo = Path.Combine(Directory.CreateTempSubdirectory("cardapp-photo").FullName, "photo.png");
+            var random = new Random(1);
+            using (var bitmap = new SKBitmap(1200, 900))
+            {
+                for (int y = 0; y < 900; y++)
+                    for (int x = 0; x < 1200; x++)
+                        bitmap.SetPixel(x, y, new SKColor((byte)random.Next(256), (byte)random.Next(256), (byte)random.Next(256)));
+                File.WriteAllBytes(photo, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            var phone = app.StartOnTopPage();
+            app.OpenEditor("鈴木 花子", "株式会社ビジネス", "03-1234-5678");
+            phone.Do("tap BgImgBtn");
+            phone.Do("photo " + photo);
+            phone.Do("tap 完了");
+            phone.Do("tap 保存");
+            phone.Do("tap カート");
+            phone.Do("tap 1種類で追加");
+            phone.Do("tap OK");
+            phone.Do("item CardList 0");
+            phone.Do("tap 注文へ進む");
+
+            var send = Assert.IsType<ImageDataSendPageViewModel>(phone.CurrentPage.BindingContext);
+            phone.MainThread.Invoke(() =>
+            {
+                send.DataSendBtnCmd.Execute(null);
+                send.CancelBtnCmd.Execute(null);
+            });
+            var screen = phone.Do("wait 1000");
+
+            Assert.DoesNotContain("データの送信に失敗しました", screen);
+            Assert.IsType<ImageDataSendPage>(phone.CurrentPage);
+            Assert.Single(new SetManager().GetCartItems());
         }
     }
 }
