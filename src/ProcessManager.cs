@@ -15,15 +15,10 @@ namespace MinnanoMeishi
 
         public static void CanInvoke(Action action)
         {
-            lock (locker)
+            if (Enter(ref running))
             {
-                if (running)
-                {
-                    return;
-                }
-                running = true;
+                action();
             }
-            action();
         }
 
         public static void OnComplete()
@@ -36,15 +31,10 @@ namespace MinnanoMeishi
 
         public static void SubCanInvoke(Action action)
         {
-            lock (locker)
+            if (Enter(ref subRunning))
             {
-                if (subRunning)
-                {
-                    return;
-                }
-                subRunning = true;
+                action();
             }
-            action();
         }
 
         public static void SubOnComplete()
@@ -52,6 +42,22 @@ namespace MinnanoMeishi
             lock (locker)
             {
                 subRunning = false;
+            }
+        }
+
+        /// <summary>
+        /// Takes the guard if it is free.
+        /// </summary>
+        private static bool Enter(ref bool busy)
+        {
+            lock (locker)
+            {
+                if (busy)
+                {
+                    return false;
+                }
+                busy = true;
+                return true;
             }
         }
     }

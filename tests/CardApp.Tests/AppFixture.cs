@@ -92,6 +92,50 @@ namespace CardApp.Tests
         }
 
         /// <summary>
+        /// From a first start: two saved cards, and the cart tab open.
+        /// </summary>
+        public Phone TwoCardsAndTheCart()
+        {
+            StartOnTopPage();
+            MakeCard("佐藤 一郎");
+            MakeCard("高橋 次郎");
+            Phone.Do("tap カート");
+            return Phone;
+        }
+
+        /// <summary>
+        /// On the cart tab: the card choice for a set, with the set notice closed for good.
+        /// </summary>
+        void ChooseCards(string button)
+        {
+            if (Phone.Do("tap " + button).Contains("今後表示しない"))
+            {
+                Phone.Do("tap 今後表示しない");
+                Phone.Do("tap OK");
+            }
+        }
+
+        /// <summary>
+        /// On the cart tab: a one-card set of the card in that row.
+        /// </summary>
+        public void AddOneCardSet(int row)
+        {
+            ChooseCards("1種類で追加");
+            Phone.Do("item CardList " + row);
+        }
+
+        /// <summary>
+        /// On the cart tab: both cards chosen for a mixed set, which opens at 20 each.
+        /// </summary>
+        public void ChooseMixedSet()
+        {
+            ChooseCards("組み合わせて追加");
+            Phone.Do("item CardList 0");
+            Phone.Do("item CardList 1");
+            Phone.Do("tap 決定");
+        }
+
+        /// <summary>
         /// Lets time pass until the page of type T is shown (at most about 20 s).
         /// </summary>
         public void WaitForPage<T>()

@@ -19,16 +19,9 @@ namespace CardApp.Tests
         /// </summary>
         StandIn.Host.Phone TwoSingleSets()
         {
-            var phone = app.StartOnTopPage();
-            app.MakeCard("佐藤 一郎");
-            app.MakeCard("高橋 次郎");
-            phone.Do("tap カート");
-            phone.Do("tap 1種類で追加");
-            phone.Do("tap 今後表示しない");
-            phone.Do("tap OK");
-            phone.Do("item CardList 0");
-            phone.Do("tap 1種類で追加");
-            phone.Do("item CardList 1");
+            var phone = app.TwoCardsAndTheCart();
+            app.AddOneCardSet(0);
+            app.AddOneCardSet(1);
             return phone;
         }
 
@@ -47,16 +40,8 @@ namespace CardApp.Tests
         [Fact]
         public void MixedSetIsSavedOnlyAtFortyCards()
         {
-            var phone = app.StartOnTopPage();
-            app.MakeCard("佐藤 一郎");
-            app.MakeCard("高橋 次郎");
-            phone.Do("tap カート");
-            phone.Do("tap 組み合わせて追加");
-            phone.Do("tap 今後表示しない");
-            phone.Do("tap OK");
-            phone.Do("item CardList 0");
-            phone.Do("item CardList 1");
-            phone.Do("tap 決定");
+            var phone = app.TwoCardsAndTheCart();
+            app.ChooseMixedSet();
             phone.Do("pick 枚数 10");
             var screen = phone.Do("tap 保存");
             Assert.Contains("セットが完成していません", screen);
@@ -73,16 +58,8 @@ namespace CardApp.Tests
         [Fact]
         public void EditingASetSavesItBack()
         {
-            var phone = app.StartOnTopPage();
-            app.MakeCard("佐藤 一郎");
-            app.MakeCard("高橋 次郎");
-            phone.Do("tap カート");
-            phone.Do("tap 組み合わせて追加");
-            phone.Do("tap 今後表示しない");
-            phone.Do("tap OK");
-            phone.Do("item CardList 0");
-            phone.Do("item CardList 1");
-            phone.Do("tap 決定");
+            var phone = app.TwoCardsAndTheCart();
+            app.ChooseMixedSet();
             phone.Do("tap 保存");
 
             phone.Do("item CartList 0");

@@ -59,9 +59,7 @@ namespace CardApp.Tests
             var phone = app.StartOnTopPage();
             app.MakeCard("鈴木 花子");
             phone.Do("tap カート");
-            phone.Do("tap 1種類で追加");
-            phone.Do("tap OK");
-            phone.Do("item CardList 0");
+            app.AddOneCardSet(0);
             phone.Do("tap マイ名刺");
             phone.Do("item MyCardList 0");
 

@@ -23,18 +23,9 @@ namespace CardApp.Tests
         /// </summary>
         StandIn.Host.Phone CartWithTwoSets()
         {
-            var phone = app.StartOnTopPage();
-            app.MakeCard("佐藤 一郎");
-            app.MakeCard("高橋 次郎");
-            phone.Do("tap カート");
-            phone.Do("tap 1種類で追加");
-            phone.Do("tap 今後表示しない");
-            phone.Do("tap OK");
-            phone.Do("item CardList 0");
-            phone.Do("tap 組み合わせて追加");
-            phone.Do("item CardList 0");
-            phone.Do("item CardList 1");
-            phone.Do("tap 決定");
+            var phone = app.TwoCardsAndTheCart();
+            app.AddOneCardSet(0);
+            app.ChooseMixedSet();
             phone.Do("tap 保存");
             return phone;
         }
@@ -68,8 +59,7 @@ namespace CardApp.Tests
 
             // The next order's customer step comes filled in.
             phone.Do("tap カート");
-            phone.Do("tap 1種類で追加");
-            phone.Do("item CardList 0");
+            app.AddOneCardSet(0);
             phone.Do("tap 注文へ進む");
             phone.Do("tap データを送信");
             screen = phone.Do("web link お客様情報の入力へ");
@@ -96,9 +86,7 @@ namespace CardApp.Tests
             phone.Do("tap 完了");
             phone.Do("tap 保存");
             phone.Do("tap カート");
-            phone.Do("tap 1種類で追加");
-            phone.Do("tap OK");
-            phone.Do("item CardList 0");
+            app.AddOneCardSet(0);
             phone.Do("tap 注文へ進む");
 
             var send = Assert.IsType<ImageDataSendPageViewModel>(phone.CurrentPage.BindingContext);
