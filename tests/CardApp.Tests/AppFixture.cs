@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using Microsoft.AspNetCore.Builder;
+using SkiaSharp;
 using MinnanoMeishi;
 using StandIn.Host;
 using StandIn.Server;
@@ -133,6 +134,34 @@ namespace CardApp.Tests
             Phone.Do("item CardList 0");
             Phone.Do("item CardList 1");
             Phone.Do("tap 決定");
+        }
+
+        /// <summary>
+        /// A photo file for the picker: one colour, or noise (a larger file) when noisy.
+        /// </summary>
+        public static string Photo(SKColor colour, bool noisy = false)
+        {
+            string path = Path.Combine(Directory.CreateTempSubdirectory("cardapp-photo").FullName, "photo.png");
+            var random = new Random(1);
+            using (var bitmap = new SKBitmap(1200, 900))
+            {
+                bitmap.Erase(colour);
+                for (int y = 0; noisy && y < bitmap.Height; y++)
+                    for (int x = 0; x < bitmap.Width; x++)
+                        bitmap.SetPixel(x, y, new SKColor((byte)random.Next(256), (byte)random.Next(256), (byte)random.Next(256)));
+                File.WriteAllBytes(path, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
+            }
+            return path;
+        }
+
+        /// <summary>
+        /// In the card editor: the photo as the background of the side shown.
+        /// </summary>
+        public void SetBackgroundPhoto(string photo)
+        {
+            Phone.Do("tap BgImgBtn");
+            Phone.Do("photo " + photo);
+            Phone.Do("tap 完了");
         }
 
         /// <summary>

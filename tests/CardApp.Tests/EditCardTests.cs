@@ -99,17 +99,27 @@ namespace CardApp.Tests
             phone.Do("tapview MeishiView");
             phone.Do("touch GestureView 100 25");
             phone.Do("pan MeishiView 30 20");
-            // Dragged far left, the name stops at the design line.
+            // Dragged far left, the name stops at the design line; with the bleed line in use it goes
+            // further.
+            var editor = (CardEditPageViewModel)phone.CurrentPage.BindingContext;
+            int name = Constants.TextAttributeList[nameof(CacheInputData.Name)];
             phone.Do("touch GestureView 80 65");
             phone.Do("tapview MeishiView");
             phone.Do("touch GestureView 80 65");
             phone.Do("pan MeishiView -25 0");
+            double atDesignLine = editor.ItemsSource.Single(i => i.TextAttribute == name).X;
+            phone.Do("tap BleedLineSwitch");
+            phone.Do("touch GestureView 30 65");
+            phone.Do("tapview MeishiView");
+            phone.Do("touch GestureView 30 65");
+            phone.Do("pan MeishiView -8 0");
+            double atBleedLine = editor.ItemsSource.Single(i => i.TextAttribute == name).X;
             phone.Do("tap 保存");
 
             var moved = Item(1, company);
             Assert.True(moved.X > 10 && moved.Y > 6);
-            double designLineX = Item(1, Constants.TextAttributeList[nameof(CacheInputData.Name)]).X;
-            Assert.InRange(designLineX, 3.5, 5);
+            Assert.InRange(atDesignLine, 3.5, 5);
+            Assert.InRange(atBleedLine, 0, atDesignLine - 1);
         }
 
         [Fact]
@@ -151,13 +161,7 @@ namespace CardApp.Tests
         [Fact]
         public void BackgroundPhotoGoesIntoTheCard()
         {
-            string photo = Path.Combine(Directory.CreateTempSubdirectory("cardapp-photo").FullName, "photo.png");
-            using (var bitmap = new SKBitmap(400, 300))
-            using (var canvas = new SKCanvas(bitmap))
-            {
-                canvas.Clear(SKColors.OrangeRed);
-                File.WriteAllBytes(photo, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
-            }
+            string photo = AppFixture.Photo(SKColors.OrangeRed);
             var phone = EditSavedCard();
             phone.Do("tap BgImgBtn");
             phone.Do("photo " + photo);

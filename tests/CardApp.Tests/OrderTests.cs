@@ -3,7 +3,9 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using MinnanoMeishi;
+using Newtonsoft.Json.Linq;
 using SkiaSharp;
+using StandIn.Server;
 using Xunit;
 
 namespace CardApp.Tests
@@ -19,11 +21,17 @@ namespace CardApp.Tests
         }
 
         /// <summary>
-        /// The cart holds a one-card set and a mixed set of two cards; the cart tab is open.
+        /// The cart holds a one-card set and a mixed set of two cards, the first card with a
+        /// background photo; the cart tab is open.
         /// </summary>
         StandIn.Host.Phone CartWithTwoSets()
         {
-            var phone = app.TwoCardsAndTheCart();
+            var phone = app.StartOnTopPage();
+            app.OpenEditor("佐藤 一郎", "株式会社ビジネス", "03-1234-5678");
+            app.SetBackgroundPhoto(AppFixture.Photo(SKColors.SkyBlue));
+            phone.Do("tap 保存");
+            app.MakeCard("高橋 次郎");
+            phone.Do("tap カート");
             app.AddOneCardSet(0);
             app.ChooseMixedSet();
             phone.Do("tap 保存");
@@ -56,6 +64,9 @@ namespace CardApp.Tests
             Assert.Contains("セット1", history);
             Assert.Contains("セット2", history);
             Assert.Contains("山田 太郎", DeviceInfoManager.Instance.UserDataJson);
+            var state = JObject.Parse(File.ReadAllText(Path.Combine(StandInServer.StateDirOf(app.Server), "state.json")));
+            var order = (JObject)Assert.Single(state["Orders"], o => (string)o["Udid"] == DeviceInfoManager.Instance.Udid);
+            Assert.Equal(2, order["ImageCodes"].Count());
 
             // The next order's customer step comes filled in.
             phone.Do("tap カート");
@@ -70,20 +81,9 @@ namespace CardApp.Tests
         public void CancelDuringTheUploadStopsItQuietly()
         {
             // A card with a background photo, whose picture is uploaded when ordering.
-            string photo = Path.Combine(Directory.CreateTempSubdirectory("cardapp-photo").FullName, "photo.png");
-            var random = new Random(1);
-            using (var bitmap = new SKBitmap(1200, 900))
-            {
-                for (int y = 0; y < 900; y++)
-                    for (int x = 0; x < 1200; x++)
-                        bitmap.SetPixel(x, y, new SKColor((byte)random.Next(256), (byte)random.Next(256), (byte)random.Next(256)));
-                File.WriteAllBytes(photo, SKImage.FromBitmap(bitmap).Encode(SKEncodedImageFormat.Png, 100).ToArray());
-            }
             var phone = app.StartOnTopPage();
             app.OpenEditor("鈴木 花子", "株式会社ビジネス", "03-1234-5678");
-            phone.Do("tap BgImgBtn");
-            phone.Do("photo " + photo);
-            phone.Do("tap 完了");
+            app.SetBackgroundPhoto(AppFixture.Photo(SKColors.White, noisy: true));
             phone.Do("tap 保存");
             phone.Do("tap カート");
             app.AddOneCardSet(0);
