@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using MinnanoMeishi;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
@@ -39,7 +40,7 @@ namespace CardApp.Tests
         }
 
         [Fact]
-        public void CartIsOrderedAndTheCustomerIsKeptForTheNextOrder()
+        public async Task CartIsOrderedAndTheCustomerIsKeptForTheNextOrder()
         {
             var phone = CartWithTwoSets();
             phone.Do("tap 注文へ進む");
@@ -60,7 +61,7 @@ namespace CardApp.Tests
             phone.Do("web link アプリに戻る");
             Assert.IsType<TopPage>(phone.CurrentPage);
 
-            string history = new HttpClient().GetStringAsync(app.Url + "/app/history/index.php?udid=" + DeviceInfoManager.Instance.Udid).Result;
+            string history = await new HttpClient().GetStringAsync(app.Url + "/app/history/index.php?udid=" + DeviceInfoManager.Instance.Udid);
             Assert.Contains("セット1", history);
             Assert.Contains("セット2", history);
             Assert.Contains("山田 太郎", DeviceInfoManager.Instance.UserDataJson);
