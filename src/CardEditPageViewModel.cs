@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -589,10 +588,7 @@ namespace MinnanoMeishi
         {
             foreach (AppDataFolders folder in new[] { AppDataFolders.tempTextImage, AppDataFolders.tempQrCodeImage, AppDataFolders.tempImageMaterial, AppDataFolders.tempImageMaterialOrgImg })
             {
-                foreach (string file in Directory.GetFiles(ContentsManager.GetContentsPath(folder)))
-                {
-                    FileManager.FileDelete(file);
-                }
+                FileManager.DeleteFiles(ContentsManager.GetContentsPath(folder));
             }
             ContentsManager.ClearTempBgImgFoldrData();
         }

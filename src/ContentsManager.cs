@@ -36,10 +36,7 @@ namespace MinnanoMeishi
         /// </summary>
         public static void ClearTempBgImgFoldrData()
         {
-            foreach (string file in System.IO.Directory.GetFiles(GetContentsPath(AppDataFolders.temp)))
-            {
-                FileManager.FileDelete(file);
-            }
+            FileManager.DeleteFiles(GetContentsPath(AppDataFolders.temp));
         }
     }
 }

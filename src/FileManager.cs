@@ -41,6 +41,21 @@ namespace MinnanoMeishi
         }
 
         /// <summary>
+        /// Deletes every file in the folder; a missing folder has none.
+        /// </summary>
+        public static void DeleteFiles(string folder)
+        {
+            if (!Directory.Exists(folder))
+            {
+                return;
+            }
+            foreach (string file in Directory.GetFiles(folder))
+            {
+                FileDelete(file);
+            }
+        }
+
+        /// <summary>
         /// The file's bytes, or null when it cannot be read.
         /// </summary>
         public static byte[] ReadBytes(string path)

@@ -19,14 +19,7 @@ namespace MinnanoMeishi
         /// </summary>
         public static void ClearMediaFolder()
         {
-            if (!Directory.Exists(MediaFolder))
-            {
-                return;
-            }
-            foreach (string file in Directory.GetFiles(MediaFolder))
-            {
-                FileManager.FileDelete(file);
-            }
+            FileManager.DeleteFiles(MediaFolder);
         }
 
         /// <summary>
