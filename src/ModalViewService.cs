@@ -13,13 +13,13 @@ namespace MinnanoMeishi
     /// </summary>
     public class ModalViewService : IModalViewService
     {
-        private readonly Stack<Page> shownPages = new Stack<Page>();
+        private static readonly Stack<Page> shownPages = new Stack<Page>();
 
         /// <summary>
         /// True while a view is shown. The page beneath stays the current screen, so it does not
         /// tell its view-model that it left or came back.
         /// </summary>
-        public static bool IsShowing { get; private set; }
+        public static bool IsShowing => shownPages.Count > 0;
 
         public Task Show(View formsView)
         {
@@ -28,7 +28,6 @@ namespace MinnanoMeishi
                 ContentPage page = new ContentPage { BackgroundColor = Color.Transparent, Content = formsView };
                 NavigationPage.SetHasNavigationBar(page, false);
                 shownPages.Push(page);
-                IsShowing = true;
                 await Application.Current.MainPage.Navigation.PushModalAsync(page, false);
             });
         }
@@ -41,13 +40,15 @@ namespace MinnanoMeishi
                 {
                     return;
                 }
-                Page page = shownPages.Pop();
+                // The view counts as shown until its page is gone, so the page beneath does not
+                // take its return as an entry.
+                Page page = shownPages.Peek();
                 INavigation navigation = Application.Current.MainPage.Navigation;
                 if (navigation.ModalStack.LastOrDefault() == page)
                 {
                     await navigation.PopModalAsync(false);
                 }
-                IsShowing = shownPages.Count > 0;
+                shownPages.Pop();
             });
         }
     }

@@ -42,12 +42,8 @@ namespace CardApp.Tests
             SQLiteManager.Instance = null;
             DeviceInfoManager.Instance = null;
             ProcessManager.OnComplete();
-            if (Phone.App != null)
-            {
-                var modalViews = (ModalViewService)Xamarin.Forms.DependencyService.Get<IModalViewService>();
-                typeof(ModalViewService).GetProperty(nameof(ModalViewService.IsShowing)).SetValue(null, false);
-                typeof(ModalViewService).GetField("shownPages", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(modalViews, new System.Collections.Generic.Stack<Xamarin.Forms.Page>());
-            }
+            ((System.Collections.Generic.Stack<Xamarin.Forms.Page>)typeof(ModalViewService)
+                .GetField("shownPages", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
             Phone.Start(push);
             return Phone;
         }
