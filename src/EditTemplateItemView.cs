@@ -47,11 +47,14 @@ namespace MinnanoMeishi
             set { imageSource = value; image.Source = value; }
         }
 
+        /// <summary>
+        /// Kept on the item too, so the selection outlives MeishiView's rebuild of its views.
+        /// </summary>
         bool isSelected;
         public bool IsSelected
         {
             get { return isSelected; }
-            set { isSelected = value; UpdateFrame(); }
+            set { isSelected = value; if (TemplateItemData != null) TemplateItemData.IsSelected = value; UpdateFrame(); }
         }
 
         bool dotFrameVisible = true;

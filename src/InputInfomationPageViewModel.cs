@@ -56,7 +56,10 @@ namespace MinnanoMeishi
                         DependencyService.Get<IDialogService>().ProgressDialogShow("名刺を作成中");
                         int frontDirection = frontTemplate.CardDirection;
                         int backDirection = backTemplate?.CardDirection ?? frontDirection;
-                        bool success = await Task.Run(async () => await SetItemsData(frontItems, frontDirection) && await SetItemsData(backItems, backDirection));
+                        // Each 次へ starts again from the template's items as handed over.
+                        var front = Copy(frontItems);
+                        var back = Copy(backItems);
+                        bool success = await Task.Run(async () => await SetItemsData(front, frontDirection) && await SetItemsData(back, backDirection));
                         DependencyService.Get<IDialogService>().ProgressDialogClose();
                         if (!success)
                         {
@@ -75,11 +78,13 @@ namespace MinnanoMeishi
                             MultipleFileCommonProcess.SaveTempBgImage(null, backTemplate, CardWidth(backDirection), CardHeight(backDirection), 1);
                         }
 
-                        await PageManager.PushAsync<CardEditPage>(new CardEditPageViewModel(frontTemplate, backTemplate, frontItems, backItems, 0, CardEditMode.Card, new List<string>()));
+                        await PageManager.PushAsync<CardEditPage>(new CardEditPageViewModel(frontTemplate, backTemplate, front, back, 0, CardEditMode.Card, new List<string>()));
                     });
                 });
             }
         }
+
+        static ObservableCollection<EditTemplateItem> Copy(ObservableCollection<EditTemplateItem> items) => JsonConvert.DeserializeObject<ObservableCollection<EditTemplateItem>>(JsonConvert.SerializeObject(items));
 
         static double CardWidth(int direction) => direction == (int)AppConst.DirectionCard.Horizontal ? MeishiSizeManager.MeishiLongSideBaseSize : MeishiSizeManager.MeishiShortSideBaseSize;
 

@@ -64,8 +64,7 @@ namespace MinnanoMeishi
 
             mixFlg = _mixFlg;
 
-            // Runs after isModal and setId are assigned, because the preselection in GetMyCardData
-            // depends on both.
+            // Runs after isModal is assigned, because the preselection in GetMyCardData depends on it.
             GetMyCardData();
         }
 
@@ -119,10 +118,11 @@ namespace MinnanoMeishi
                 modelCart.FrontCardBase = cardBaseFront;
                 modelCart.BackCardBase = cardBaseBack;
                 //セットにすでに入っていたらそのまま
-                if(!isModal && new SetBaseManager().GetItemsSetId(setId).Any(w => w.CardID == card.ID))
+                var listItem = CreateSetPageList?.FirstOrDefault(w => w.CardID == card.ID);
+                if(!isModal && listItem != null)
                 {
                     modelCart.IsSelected = true;
-                    modelCart.SelectNumber = i;
+                    modelCart.SelectNumber = CreateSetPageList.IndexOf(listItem) + 1;
                     SelectedCount = i;
                     i++;
                 }
@@ -263,6 +263,11 @@ namespace MinnanoMeishi
             set
             {
                 createSetPageList = value;
+                // The set's edit screen hands its rows in: the picker starts with exactly those cards.
+                if (!isModal)
+                {
+                    GetMyCardData();
+                }
 
                 OnPropertyChanged("CreateSetPageList");
             }

@@ -64,13 +64,18 @@ namespace CardApp.Tests
 
             phone.Do("item CartList 0");
             Assert.Contains("合計 40枚", phone.Do("tap EditBtn"));
+            int kept = new SetBaseManager().GetItemsSetId(new SetManager().GetCartItems().Single().ID).Last().CardID;
             phone.Do("pick 枚数 0");
             phone.Do("answer はい");
+            // The card picker starts with the cards left on the edit screen, their counts kept.
+            phone.Do("tap 名刺を選び直す");
+            Assert.Contains("合計 20枚", phone.Do("tap 決定"));
             phone.Do("pick 枚数 40");
             phone.Do("tap 保存");
 
             var set = Assert.Single(new SetManager().GetCartItems());
-            Assert.Equal(40, Assert.Single(new SetBaseManager().GetItemsSetId(set.ID)).Order);
+            var row = Assert.Single(new SetBaseManager().GetItemsSetId(set.ID));
+            Assert.Equal((kept, 40), (row.CardID, row.Order));
         }
 
         [Fact]

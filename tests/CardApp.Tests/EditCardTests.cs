@@ -108,9 +108,8 @@ namespace CardApp.Tests
             phone.Do("touch GestureView 80 65");
             phone.Do("pan MeishiView -25 0");
             double atDesignLine = editor.ItemsSource.Single(i => i.TextAttribute == name).X;
+            // The name stays selected after its move, so it is dragged again without a tap.
             phone.Do("tap BleedLineSwitch");
-            phone.Do("touch GestureView 30 65");
-            phone.Do("tapview MeishiView");
             phone.Do("touch GestureView 30 65");
             phone.Do("pan MeishiView -8 0");
             double atBleedLine = editor.ItemsSource.Single(i => i.TextAttribute == name).X;

@@ -39,6 +39,24 @@ namespace CardApp.Tests
                 Assert.Contains(bitmap.Pixels, p => p.Alpha > 0);
             }
             Assert.False(name.CautionVisible);
+
+            // Back from the editor, a field filled in now gets its item on the next 次へ.
+            var phone = app.Phone;
+            phone.Do("back");
+            phone.Do("type FaxEntry 03-1234-5679");
+            phone.Do("tap 次へ");
+            editor = Editor(phone);
+            Assert.Equal("03-1234-5679", Assert.Single(editor.ItemsSource, i => i.TextAttribute == Constants.TextAttributeList[nameof(CacheInputData.Fax)]).Text);
+
+            // A back design taken without its items leaves the back empty.
+            phone.Do("back");
+            phone.Do("back");
+            phone.Do("item TempList 0");
+            phone.Do("tap デザインのみ使用する");
+            phone.Do("tap 次へ");
+            editor = Editor(phone);
+            phone.Do("tap うらを編集");
+            Assert.Empty(editor.ItemsSource);
         }
 
         [Fact]
