@@ -45,8 +45,8 @@ namespace MinnanoMeishi.Droid
         }
 
         /// <summary>
-        /// The script runs as given; a string result comes back as its text, any other as JSON (a
-        /// JavaScript null as "null", which CustomWebView.CustomEvaluateJavaScriptAsync turns into null).
+        /// The script runs as given; its result comes back as evaluateJavascript gives it, JSON-encoded
+        /// (a JavaScript null as "null"). CustomWebView.CustomEvaluateJavaScriptAsync trims the quotes.
         /// </summary>
         Task<string> OnCustomEvaluateJavaScriptRequested(string script)
         {
@@ -84,10 +84,7 @@ namespace MinnanoMeishi.Droid
 
             public void OnReceiveValue(Java.Lang.Object value)
             {
-                // A string comes JSON-encoded; it is handed on as its text, so JSON that a page
-                // returns as a string keeps its quotes unescaped.
-                string text = value?.ToString() ?? "null";
-                source.TrySetResult(text.StartsWith("\"") ? Newtonsoft.Json.JsonConvert.DeserializeObject<string>(text) : text);
+                source.TrySetResult(value?.ToString() ?? "null");
             }
         }
 

@@ -588,12 +588,19 @@ namespace StandIn.Host
         }
 
         /// <summary>By x:Name, then text (exact, trimmed, any case, escaped \n), then a unique
-        /// partial match; the first on the screen wins.</summary>
+        /// partial match; the first on the screen wins. "target#N" is the Nth of that x:Name or
+        /// text on the screen (a view in another row of a list).</summary>
         private static ScreenNode Find(IEnumerable<ScreenNode> nodes, string target, Func<ScreenNode, bool> filter)
         {
             var list = nodes.Where(filter).ToList();
             var t = Unquote(target);
             Func<string, string> esc = s => s?.Replace("\r\n", "\\n").Replace("\n", "\\n");
+            int hash = t.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(t.Substring(hash + 1), NumberStyles.None, CultureInfo.InvariantCulture, out var nth) && nth > 0)
+            {
+                var named = t.Substring(0, hash);
+                return list.Where(n => n.Name == named || esc(n.Text)?.Trim() == named).Skip(nth - 1).FirstOrDefault();
+            }
             var found = list.FirstOrDefault(n => n.Name == t)
                 ?? list.FirstOrDefault(n => n.Text != null && (n.Text == t || esc(n.Text) == t))
                 ?? list.FirstOrDefault(n => n.Text != null && (n.Text.Trim() == t || esc(n.Text).Trim() == t))

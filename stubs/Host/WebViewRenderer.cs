@@ -512,8 +512,8 @@ namespace StandIn.Host
         }
 
         /// <summary>WebView.EvaluateJavaScriptAsync and CustomWebView.CustomEvaluateJavaScriptAsync:
-        /// the script runs in the page's global scope (as Android's evaluateJavascript); its value
-        /// comes back as text: a string as it is, other values as JSON, null/undefined (and an
+        /// the script runs in the page's global scope and its value comes back JSON-encoded, a string
+        /// quoted and escaped, as Android's evaluateJavascript gives it; null/undefined (and an
         /// error) as "null".</summary>
         private async Task<string> OnEvaluateJavaScriptRequested(string script)
         {
@@ -554,17 +554,11 @@ namespace StandIn.Host
             }
         }
 
-        /// <summary>When true, a string result comes back JSON-encoded (quoted and escaped), exactly
-        /// as Android's evaluateJavascript gives it; by default as its text. Env
-        /// CARDAPP_WEB_JS_JSON=1.</summary>
-        public static bool JsonStrings { get; set; } = Environment.GetEnvironmentVariable("CARDAPP_WEB_JS_JSON") == "1";
-
         private static string Wrap(string script)
         {
             var literal = JsonSerializer.Serialize(script);
             return "(function(){try{var r=(0,eval)(" + literal + ");"
                 + "if(r===undefined||r===null)return['ok','null'];"
-                + (JsonStrings ? "" : "if(typeof r==='string')return['ok',r];")
                 + "var j;try{j=JSON.stringify(r);}catch(e){j=String(r);}"
                 + "return['ok',j===undefined?'null':j];"
                 + "}catch(e){return['error',String(e&&e.message||e)];}})()";

@@ -67,6 +67,22 @@ public class Imaging
         return w;
     }
 
+    /// <summary>The top and bottom of the ink of all the lines, from the baseline.</summary>
+    (float Top, float Bottom) Ink(IEnumerable<string> lines, SKTypeface primary, float size)
+    {
+        using var p = new SKPaint { TextSize = size };
+        float top = 0, bottom = 0;
+        foreach (var line in lines)
+            foreach (var (face, s) in Runs(line, primary))
+            {
+                var b = new SKRect();
+                p.Typeface = face;
+                p.MeasureText(s, ref b);
+                top = Math.Min(top, b.Top); bottom = Math.Max(bottom, b.Bottom);
+            }
+        return (top, bottom);
+    }
+
     void Draw(SKCanvas c, string text, SKTypeface primary, float size, float x, float baseline, SKPaint[] paints)
     {
         foreach (var (face, s) in Runs(text, primary))
@@ -103,7 +119,8 @@ public class Imaging
 
         using var metricsPaint = new SKPaint { Typeface = tf, TextSize = size };
         var m = metricsPaint.FontMetrics;
-        float glyphH = m.Descent - m.Ascent;
+        // The ink is centred in each 1 em line or cell, so it stays inside the image.
+        var ink = Ink(lines, tf, size);
         float contentW, contentH;
         float[] widths = null;
         var chars = vertical ? lines[0].EnumerateRunes().Select(r => r.ToString()).ToList() : null;
@@ -151,7 +168,7 @@ public class Imaging
                             Draw(c, chars[i], tf, size, -cw / 2, -(m.Ascent + m.Descent) / 2, arr);
                             c.Restore();
                         }
-                        else Draw(c, chars[i], tf, size, cx - cw / 2, cellMid - (m.Ascent + m.Descent) / 2, arr);
+                        else Draw(c, chars[i], tf, size, cx - cw / 2, cellMid - (ink.Top + ink.Bottom) / 2, arr);
                     }
                 }
                 else
@@ -161,7 +178,7 @@ public class Imaging
                     for (int i = 0; i < lines.Length; i++)
                     {
                         float x = q.PositionId switch { 1 => pad, 2 => (W - widths[i]) / 2, _ => W - pad - widths[i] };
-                        float baseline = top + i * lineH + (lineH - glyphH) / 2 - m.Ascent;
+                        float baseline = top + i * lineH + size / 2 - (ink.Top + ink.Bottom) / 2;
                         Draw(c, lines[i], tf, size, x, baseline, arr);
                     }
                 }

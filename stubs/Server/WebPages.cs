@@ -187,8 +187,8 @@ public partial class Service
             + Input("ship_name", ship, required: false) + Input("ship_zip", ship, required: false) + Input("ship_address", ship, required: false)
             + Input("ship_tel", ship, "tel", false) + "<button type=\"submit\">確認画面へ</button></form>";
         var script = "var customer = " + JsonSerializer.Serialize(ses.Customer) + ";\n"
-            + "// Called by the app: the customer data entered on the previous step, as a JSON string.\n"
-            + "function SendUserData() { return JSON.stringify(customer); }";
+            + "// Called by the app: the customer data entered on the previous step.\n"
+            + "function SendUserData() { return customer; }";
         return Page("お届け先の入力", body, script);
     }
 
