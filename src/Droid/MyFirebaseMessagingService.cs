@@ -80,10 +80,10 @@ namespace MinnanoMeishi.Droid
                 // 即刻配信メッセージの場合、アプリ内通知を表示するためのフラグ
                 var data = message.Data;
                 string flagStr = null;
-                // A missing "torveliaFlag" key leaves flagStr null, and the parse below then fails.
+                // The flag is "torveliaFlag"'s value; a missing key or a value that is not a bool leaves it false.
                 data.TryGetValue("torveliaFlag", out flagStr);
                 bool sokuFlag = false;
-                sokuFlag = bool.TryParse(flagStr, out sokuFlag);
+                bool.TryParse(flagStr, out sokuFlag);
                 if (sokuFlag)
                 {
                     pushType = PushNotificationManager.PushType.Torvelia;
