@@ -119,8 +119,6 @@ public class Imaging
 
         using var metricsPaint = new SKPaint { Typeface = tf, TextSize = size };
         var m = metricsPaint.FontMetrics;
-        // The ink is centred in each 1 em line or cell, so it stays inside the image.
-        var ink = Ink(lines, tf, size);
         float contentW, contentH;
         float[] widths = null;
         var chars = vertical ? lines[0].EnumerateRunes().Select(r => r.ToString()).ToList() : null;
@@ -144,6 +142,8 @@ public class Imaging
         var path = Path.Combine(outDir, name);
         if (!File.Exists(path))
         {
+            // The ink is centred in each 1 em line or cell, so it stays inside the image.
+            var ink = Ink(lines, tf, size);
             var paints = new List<SKPaint>();
             if (edge > 0)
                 paints.Add(new SKPaint { IsAntialias = true, Style = SKPaintStyle.Stroke, StrokeWidth = edge, StrokeJoin = SKStrokeJoin.Round,
