@@ -19,6 +19,10 @@ namespace MinnanoMeishi.Droid
 
             // DashedBorderFrameを取得
             var element = e.NewElement as DashedBorderFrame;
+            if (element == null)
+            {
+                return;
+            }
 
             // The stroke width is converted to pixels by density and rounded half to even. For
             // example, 1.5 × 3.0 = 4.5 becomes 4. The dash length of 18 and gap of 8 are raw

@@ -192,8 +192,8 @@ namespace MinnanoMeishi.Droid
                 Point size = new Point();
                 WindowManager.DefaultDisplay.GetSize(size);
                 DisplayMetrics displayMetrics = new DisplayMetrics();
-                density = displayMetrics.Density;
                 WindowManager.DefaultDisplay.GetMetrics(displayMetrics);
+                density = displayMetrics.Density;
                 dispWidth = size.X / displayMetrics.Density;
                 dispHeight = size.Y / displayMetrics.Density;
             }

@@ -49,6 +49,7 @@ namespace MinnanoMeishi.Droid
         protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
         {
             base.OnElementChanged(e);
+            if (e.OldElement != null) e.OldElement.PropertyChanged -= _navigationPage_PropertyChanged;
             // A null NewElement means the renderer is being detached, so nothing is subscribed.
             if (e.NewElement == null) return;
             _navigationPage = e.NewElement;
@@ -125,7 +126,7 @@ namespace MinnanoMeishi.Droid
 
             // Stored once, in dp: a 168 px toolbar at density 3 gives 56. An unmeasured toolbar
             // reports 0, so it is retried on the next call.
-            if (DisplaySizeManager.navigationBarHeight < 1)
+            if (DisplaySizeManager.navigationBarHeight < 1 && toolbar != null)
             {
                 DisplaySizeManager.navigationBarHeight = toolbar.Height / DisplaySizeManager.density;
             }
@@ -262,8 +263,8 @@ namespace MinnanoMeishi.Droid
             if (page == null) return;
             if (!page.ToolbarItems.Any()) return;
             if (page.ToolbarItems.First().Command == null) return;
-            if (!page.ToolbarItems.First().Command.CanExecute(e)) return;
-            page.ToolbarItems.First().Command.Execute(e);
+            if (!page.ToolbarItems.First().Command.CanExecute(page.ToolbarItems.First().CommandParameter)) return;
+            page.ToolbarItems.First().Command.Execute(page.ToolbarItems.First().CommandParameter);
         }
 
         /// <summary>
