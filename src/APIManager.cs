@@ -139,11 +139,10 @@ namespace MinnanoMeishi
                 postData = ToDictionary(obj);
             }
 
-            // Keys and values are appended without URL encoding, so values holding '&', '=' or
-            // spaces change the query.
+            // Values are URL-encoded, so '&', '=' or spaces in a value stay part of it.
             MakeGetParam(ref apiUrl, postData);
 
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 client.Timeout = TimeSpan.FromSeconds(DefaultTimeoutSecond);
@@ -167,7 +166,7 @@ namespace MinnanoMeishi
                 int c = 1;
                 foreach (KeyValuePair<string, string> pair in dictionary)
                 {
-                    string param = pair.Key + "=" + pair.Value;
+                    string param = pair.Key + "=" + System.Net.WebUtility.UrlEncode(pair.Value);
                     str += param;
                     // Puts '&' between pairs only, so three pairs give "?a=1&b=2&c=3" with no
                     // trailing '&'.
@@ -189,21 +188,27 @@ namespace MinnanoMeishi
             FormUrlEncodedContent content = new FormUrlEncodedContent(postData);
 
             string responseStr = await PostAsync(apiUrl, content, timeoutSecond, showError);
+            // The caller's errorCallback runs when the reply's status is not Succeeded.
+            if (errorCallback != null && JsonConvert.DeserializeObject<ResponseBase>(responseStr)?.Status != APIStatus.Succeeded)
+            {
+                errorCallback();
+            }
             return responseStr;
         }
 
         /// <summary>
         /// Tries at most RetryCount (3) times. Only the Retry status, or the user choosing retry
-        /// after FatalError, goes round again; every other outcome returns at once. The same
-        /// content object is sent on each attempt.
+        /// after FatalError, goes round again; every other outcome returns at once. Each attempt
+        /// sends a fresh copy of the content's bytes and headers.
         /// </summary>
         private static async Task<string> PostAsync(string url, HttpContent content, int timeoutSeconds, bool showError = true)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(timeoutSeconds);
 
             try
             {
+                byte[] body = await content.ReadAsByteArrayAsync();
                 for (int i = 0; i < RetryCount; i++)
                 {
                     VersionUpdate vup = null;
@@ -211,7 +216,9 @@ namespace MinnanoMeishi
                     string responseStr = null;
                     ResponseBase responseBase = null;
 
-                    response = await client.PostAsync(url, content);
+                    var attempt = new ByteArrayContent(body);
+                    attempt.Headers.ContentType = content.Headers.ContentType;
+                    response = await client.PostAsync(url, attempt);
 
                     // A non-2xx reply is not retried. It becomes a HttpConnectError status with
                     // the HTTP status name as the message.
@@ -317,6 +324,11 @@ namespace MinnanoMeishi
             multipartContent.Add(new StreamContent(new System.IO.MemoryStream(fileData)), fileType, fileName);
 
             string responseStr = await PostAsync(url, multipartContent, timeoutSecond);
+            // The caller's errorCallback runs when the reply's status is not Succeeded.
+            if (errorCallback != null && JsonConvert.DeserializeObject<ResponseBase>(responseStr)?.Status != APIStatus.Succeeded)
+            {
+                errorCallback();
+            }
             return responseStr;
         }
     }

@@ -33,7 +33,7 @@ namespace MinnanoMeishi
         {
             // Both platform keys go in one App Center secret string, and App Center uses the entry
             // for the running platform.
-            AppCenter.Start("$android=" + droidKey + ";" +
+            AppCenter.Start("android=" + droidKey + ";" +
                             "ios=" + iOSKey,
                             typeof(Analytics), typeof(Crashes));
         }

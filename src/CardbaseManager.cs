@@ -50,7 +50,8 @@ namespace MinnanoMeishi
                 }
                 else
                 {
-                    return Connection.Insert(item);
+                    Connection.Insert(item);
+                    return item.ID;
                 }
             }
         }

@@ -47,14 +47,14 @@ namespace MinnanoMeishi
 			var result = await (del?.Invoke(script)); //スクリプト実行
 
 			// A JavaScript null and a failed eval both arrive as the text null and become C# null.
-			// Quotes at the ends of a JSON string are removed.
+			// A JSON string is decoded to its text.
 			if (result == "null")
 			{
 				result = null;
 			}
-			else if (result != null)
+			else if (result != null && result.StartsWith("\""))
 			{
-				result = result.Trim('"');
+				result = Newtonsoft.Json.JsonConvert.DeserializeObject<string>(result);
 			}
 
 			return result;
@@ -64,6 +64,10 @@ namespace MinnanoMeishi
 		{
 			if (js == null)
 				return null;
+
+			// Backslashes that are not before a quote are doubled and line breaks escaped, so the
+			// literal holds the script unchanged.
+			js = Regex.Replace(js, "\\\\+(?![\\\\\'])", m => m.Value + m.Value).Replace("\r", "\\r").Replace("\n", "\\n");
 
 			if (!js.Contains("\'"))
 				return js;
@@ -90,7 +94,7 @@ namespace MinnanoMeishi
 				var numBackslashes = match.Length - 1;
 				var numCharsToReplace = numBackslashes * 2 + 1;
 				var totalRepl = "\'".PadLeft(numCharsToReplace + 1, '\\');
-				js = Regex.Replace(js, "(?<=[^\\\\])" + Regex.Escape(match), totalRepl);
+				js = Regex.Replace(js, "(?<![\\\\])" + Regex.Escape(match), totalRepl);
 			}
 
 			return js;

@@ -120,10 +120,11 @@ namespace MinnanoMeishi
                         {
                             var res = await SendImage(postData, cardBase.BackgroundPicturePath, cardBase.BackgroundPictureName);
                             // SendImage also returns false after a cancel, so a cancelled run
-                            // takes this branch and shows the failure alert.
+                            // takes this branch but ends without the failure alert.
                             if (!res)
                             {
                                 DataSendBtnVisible = true;
+                                if (tokenSource.IsCancellationRequested) return;
                                 Device.BeginInvokeOnMainThread(async () => {
                                     await Application.Current.MainPage.DisplayAlert("", "データの送信に失敗しました", "閉じる");
                                 });
@@ -137,6 +138,7 @@ namespace MinnanoMeishi
                             if (!res)
                             {
                                 DataSendBtnVisible = true;
+                                if (tokenSource.IsCancellationRequested) return;
                                 Device.BeginInvokeOnMainThread(async () => {
                                     await Application.Current.MainPage.DisplayAlert("", "データの送信に失敗しました", "閉じる");
                                 });
@@ -157,6 +159,7 @@ namespace MinnanoMeishi
                                 if (!res)
                                 {
                                     DataSendBtnVisible = true;
+                                    if (tokenSource.IsCancellationRequested) return;
                                     Device.BeginInvokeOnMainThread(async () => {
                                         await Application.Current.MainPage.DisplayAlert("", "データの送信に失敗しました", "閉じる");
                                     });
@@ -167,6 +170,7 @@ namespace MinnanoMeishi
                                 if (!res)
                                 {
                                     DataSendBtnVisible = true;
+                                    if (tokenSource.IsCancellationRequested) return;
                                     Device.BeginInvokeOnMainThread(async () => {
                                         await Application.Current.MainPage.DisplayAlert("", "データの送信に失敗しました", "閉じる");
                                     });
@@ -182,6 +186,7 @@ namespace MinnanoMeishi
                                 if (!res)
                                 {
                                     DataSendBtnVisible = true;
+                                    if (tokenSource.IsCancellationRequested) return;
                                     Device.BeginInvokeOnMainThread(async () => {
                                         await Application.Current.MainPage.DisplayAlert("", "データの送信に失敗しました", "閉じる");
                                     });
@@ -202,7 +207,13 @@ namespace MinnanoMeishi
                     await Application.Current.MainPage.DisplayAlert("完了", "データを送信しました", "OK");
                     await PageManager.PopAsync();
                 });
-            });
+            }).ContinueWith(t => {
+                // A failed post or an unreadable reply ends the send like any other failure.
+                DataSendBtnVisible = true;
+                Device.BeginInvokeOnMainThread(async () => {
+                    await Application.Current.MainPage.DisplayAlert("", "データの送信に失敗しました", "閉じる");
+                });
+            }, TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>
@@ -215,7 +226,8 @@ namespace MinnanoMeishi
         private async Task<bool> SendImage(Dictionary<string, string> postData, string filePath, string fileName)
         {
             // Returns false, without posting anything, for a missing path or name and for a
-            // requested cancel. Callers treat every false as an upload failure.
+            // requested cancel. Callers treat a false as an upload failure unless a cancel was
+            // requested.
             if (string.IsNullOrEmpty(filePath) || string.IsNullOrEmpty(fileName))
             {
                 return false;

@@ -21,9 +21,9 @@ namespace MinnanoMeishi
                 {
                     // Creation is handed to ProcessManager, and the getter then busy-waits for up
                     // to 10 seconds. If creation has not run by then, it builds an instance
-                    // itself, so two instances can exist if the queued action runs later.
+                    // itself. Only the first instance built is kept, so every caller shares it.
                     ProcessManager.CanInvoke(() => {
-                        instance = new DeviceInfoManager();
+                        System.Threading.Interlocked.CompareExchange(ref instance, new DeviceInfoManager(), null);
                         ProcessManager.OnComplete();
                     });
 
@@ -32,7 +32,7 @@ namespace MinnanoMeishi
                     {
                         if ((DependencyService.Get<IDeviceService>().GetDateTimeNow() - startAt).TotalSeconds > 10)
                         {
-                            instance = new DeviceInfoManager();
+                            System.Threading.Interlocked.CompareExchange(ref instance, new DeviceInfoManager(), null);
                             break;
                         }
                     }

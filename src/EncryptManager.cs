@@ -21,12 +21,12 @@ namespace MinnanoMeishi
                 return value;
             }
 
-            AesManaged aes = GetAesManaged();
+            using AesManaged aes = GetAesManaged();
 
             var bytesData = Encoding.UTF8.GetBytes(value);
             var length = bytesData.Length;
 
-            var encryptor = aes.CreateEncryptor();
+            using var encryptor = aes.CreateEncryptor();
             var encryptedData = encryptor.TransformFinalBlock(bytesData, 0, length);
             var base64 = Convert.ToBase64String(encryptedData);
             return base64;
@@ -41,12 +41,12 @@ namespace MinnanoMeishi
 
             try
             {
-                AesManaged aes = GetAesManaged();
+                using AesManaged aes = GetAesManaged();
 
                 var base64 = Convert.FromBase64String(encryptValue);
                 var length = base64.Length;
 
-                var decryptor = aes.CreateDecryptor();
+                using var decryptor = aes.CreateDecryptor();
                 var bytesData = decryptor.TransformFinalBlock(base64, 0, length);
                 var decryptData = Encoding.UTF8.GetString(bytesData);
 

@@ -36,10 +36,9 @@ namespace MinnanoMeishi
             double minY = p.Min(val => val.Y);
             double maxY = p.Max(val => val.Y);
 
-             // Only exact multiples of 180 take this shortcut, because the rotated box then
-             // matches its axis-aligned bounds; 90 and 270 still go through the triangle tests
-             // below.
-             if (itemRotation == 0 || itemRotation == 360 || itemRotation == 180 || itemRotation == 540)
+             // Exact multiples of 90 take this shortcut, because the rotated box then matches its
+             // axis-aligned bounds, where the triangle tests below have corners that tie.
+             if (itemRotation % 90 == 0)
             {
                 if (touchPoint.X >= minX && touchPoint.X <= maxX && touchPoint.Y >= minY && touchPoint.Y <= maxY)
                 {
@@ -262,12 +261,12 @@ namespace MinnanoMeishi
 
             }
             if (boardWidth - MeishiSizeManager.BetweenCutAndDesignLineHorizontalMargin + boardMargin.Left < maxX
-                && boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Bottom < maxY)
+                && boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Top < maxY)
             {
                 return 7;
 
             }
-            if (boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Bottom < maxY
+            if (boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Top < maxY
                 && minX < 0 + boardMargin.Left + MeishiSizeManager.BetweenCutAndDesignLineHorizontalMargin)
             {
                 return 8;
@@ -280,7 +279,7 @@ namespace MinnanoMeishi
                 return 9;
             }
             if (minY < 0 + boardMargin.Top + MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin
-                && boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Bottom < maxY)
+                && boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Top < maxY)
             {
                 return 10;
 
@@ -299,7 +298,7 @@ namespace MinnanoMeishi
                 return 3;
 
             }
-            if (boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Bottom < maxY)
+            if (boardHeight - MeishiSizeManager.BetweenCutAndDesignLineVerticalMargin + boardMargin.Top < maxY)
             {
                 return 4;
 

@@ -24,13 +24,13 @@ namespace MinnanoMeishi
             try
             {
                 WebClient client = new WebClient();
-                client.DownloadFileAsync(new Uri(dlImagPath), savePath);
                 client.DownloadFileCompleted += (sender, e) => {
                     try
                     {
-                        // A completion that comes after the timeout has already set the result
-                        // throws here and goes to the catch block.
-                        cmp.SetResult(true);
+                        // A failed or cancelled download reports false. A completion that comes
+                        // after the timeout has already set the result throws here and goes to the
+                        // catch block.
+                        cmp.SetResult(e.Error == null && !e.Cancelled);
                     }
                     catch (Exception)
                     {
@@ -45,7 +45,9 @@ namespace MinnanoMeishi
                         ProcessManager.OnComplete();
                     }
                     downloadWebImageFileCmp = true;
+                    client.Dispose();
                 };
+                client.DownloadFileAsync(new Uri(dlImagPath), savePath);
                 // After 20 s without completion the download is cancelled and false is reported.
                 Task.Run(async () =>
                 {
@@ -55,7 +57,7 @@ namespace MinnanoMeishi
                         return;
                     }
                     client.CancelAsync();
-                    cmp.SetResult(false);
+                    cmp.TrySetResult(false);
                 });
             }
             catch (Exception)
@@ -98,6 +100,7 @@ namespace MinnanoMeishi
                         }
                     }
                     uploadImageCmp = true;
+                    client.Dispose();
                 };
                 // templateFlag=1 is added as a query parameter only when the upload is a template.
                 if (templateFlag)
@@ -154,7 +157,7 @@ namespace MinnanoMeishi
                 catch
                 {
                     //エラー時は見なかったことに
-                    return null;
+                    return Task.CompletedTask;
                 }
 
             };

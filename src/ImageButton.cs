@@ -38,8 +38,9 @@ namespace MinnanoMeishi
 		{
 			var btn = sender as ImageButton;
 
-			// Hides the image at once, then fades it back to full opacity over 800 ms.
-			Task.Run(() =>
+			// Hides the image at once, then fades it back to full opacity over 800 ms, on the main
+			// thread.
+			Device.BeginInvokeOnMainThread(() =>
 			{
 				if(btn!=null)
 				{

@@ -211,11 +211,10 @@ namespace MinnanoMeishi
                 {
                     comp.SetResult(new List<Template>());
                 }
-            });
+            }).ContinueWith(t => comp.TrySetResult(new List<Template>()), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 
             // Blocking on Result waits for the background task; if the post or deserialization
-            // throws, Result throws an AggregateException here, and if the result has no data the
-            // lookup of a template later fails.
+            // throws, the list is empty too, and the send then fails on the missing template.
             return comp.Task.Result;
         }
         private int GetAllFileCount()
@@ -250,10 +249,10 @@ namespace MinnanoMeishi
                 count = count + sets.Count();
 
                 comp.SetResult(count);
-            });
+            }).ContinueWith(t => comp.TrySetResult(count), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
 
             // Blocking here makes the constructor wait for all manager queries before the view
-            // model is ready.
+            // model is ready; if one throws, the count made so far is used.
             return comp.Task.Result;
         }
 
@@ -326,19 +325,23 @@ namespace MinnanoMeishi
                         //表面
                         if (cardBase.Type == 1)
                         {
-                            // FirstOrDefault returns null when no template has this ID, and
-                            // reading FrontTemplate then throws.
-                            template = templateList.Where(w => w.Id == cardBase.TemplateID).FirstOrDefault().FrontTemplate;
+                            // FirstOrDefault returns null when no template has this ID, and the
+                            // order then fails below.
+                            template = templateList.Where(w => w.Id == cardBase.TemplateID).FirstOrDefault()?.FrontTemplate;
                         }
                         //裏面
                         else if (cardBase.TemplateID > 0)
                         {
-                            template = templateList.Where(w => w.Id == cardBase.TemplateID).FirstOrDefault().BackTemplate;
+                            template = templateList.Where(w => w.Id == cardBase.TemplateID).FirstOrDefault()?.BackTemplate;
                         }
                         //テンプレ無し
                         else
                         {
                             template = new TemplateBase();
+                        }
+                        if (template == null)
+                        {
+                            return false;
                         }
                         cardData.designImageID = template.BaseDesignId;
                         cardData.frameImageID = template.FrameDesignId;

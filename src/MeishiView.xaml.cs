@@ -438,7 +438,7 @@ double materialMinimumSize = 3d;
 		/// <summary>
 		/// A pan does one of three things, chosen at Started: it moves the card, resizes the
 		/// selected item, or moves the selected item. The mode flags stay set until PanEndTask
-		/// clears them at Completed.
+		/// clears them at Completed or Canceled.
 		/// </summary>
 		public void OnPanUpdated(object sender, PanUpdatedEventArgs e) {
 			if (isPichRunning) {
@@ -796,6 +796,7 @@ double materialMinimumSize = 3d;
 						}
 					}
 					break;
+				case GestureStatus.Canceled:
 				case GestureStatus.Completed:
 					// Layout bounds are stored divided by DisplayScale. The rebuild from
 					// ItemsSource multiplies them back, so UpdateItemsSource must run right after
@@ -1058,9 +1059,14 @@ double materialMinimumSize = 3d;
 
 			string result = await APIManager.Post(APIManager.GetNorvivelAPI("create_object_image.php"), reqCreateObjectImage);
 
-			RespCreateObjectImage resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespCreateObjectImage>(result);
+			RespCreateObjectImage resp = null;
+			try {
+				resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespCreateObjectImage>(result);
+			} catch (Exception) {
+			}
 
-			if (resp.Status == 0) {
+			// An unreadable reply, or one without data, counts as a failed request.
+			if (resp?.Status == 0 && resp.Data != null) {
 				//ファイル保存
 				string filePath = ContentsManager.GetContentsPath(AppDataFolders.tempTextImage) + "/" + Guid.NewGuid().ToString() + ".png";
 				bool dlResult = await HttpManager.DownloadWebImageFile(resp.Data.ImageUrl, filePath);

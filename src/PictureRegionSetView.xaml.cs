@@ -268,6 +268,7 @@ namespace MinnanoMeishi
 					break;
 
 
+				case GestureStatus.Canceled:
 				case GestureStatus.Completed:
 
 					// 画面スワイプ終了時

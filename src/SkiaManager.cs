@@ -70,7 +70,8 @@ namespace MinnanoMeishi
                         {
                             canvas.DrawBitmap(uncutedSourceBitmap, cropOrigin, source);
 
-                            using (var data = surface.Snapshot().Encode(SKEncodedImageFormat.Png, 100))
+                            using (var snapshot = surface.Snapshot())
+                            using (var data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                             {
                                 var newImageData = data.ToArray();
 
@@ -235,7 +236,8 @@ namespace MinnanoMeishi
                                             canvas.DrawBitmap(sourceBitmap, (float)((holeBitmapWidth - sourceBitmap.Width) / 2), (float)((holeBitmapHeight - sourceBitmap.Height) / 2), imageMergePaint);
 
                                             // かならずpngにすること　切り抜きのマスクが効かなくなる
-                                            using (var data = surface.Snapshot().Encode(SKEncodedImageFormat.Png, 100))
+                                            using (var snapshot = surface.Snapshot())
+                                            using (var data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                                             {
                                                 var newImageData = data.ToArray();
 
@@ -381,7 +383,8 @@ namespace MinnanoMeishi
                                
                                 canvas.DrawBitmap(sourceBitmap, srcRect2, destRect2, paint);
 
-                                using (var data = surface.Snapshot().Encode(SKEncodedImageFormat.Png, 100))
+                                using (var snapshot = surface.Snapshot())
+                                using (var data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                                 {
                                     var newImageData = data.ToArray();
 
@@ -411,7 +414,8 @@ namespace MinnanoMeishi
             {
                 using (var codec = SKCodec.Create(managedStream))
                 {
-                    var origin = codec.EncodedOrigin;
+                    // A file that is not an image has no codec and no origin.
+                    var origin = codec?.EncodedOrigin ?? SKEncodedOrigin.Default;
 
                     return origin;
                 }
@@ -456,8 +460,13 @@ namespace MinnanoMeishi
                 // the same byte array.
                 var origin = GetOrigin(memoryStream);
 
-                using (var bitmap = SKBitmap.Decode(data))
+                // Decoding from a stream gives null, not an exception, for a file that is no image.
+                using (var bitmap = SKBitmap.Decode(new MemoryStream(data)))
                 {
+                    if (bitmap == null)
+                    {
+                        return null;
+                    }
 
                     switch (origin)
                     {
@@ -467,11 +476,14 @@ namespace MinnanoMeishi
                             using (var canvas = new SKCanvas(bitmap))
                             {
                                 canvas.RotateDegrees(180, bitmap.Width / 2, bitmap.Height / 2);
-                                canvas.DrawBitmap(bitmap.Copy(), 0, 0);
+                                using (var source = bitmap.Copy())
+                                {
+                                    canvas.DrawBitmap(source, 0, 0);
+                                }
 
                                 // A copy is returned because the decoded bitmap is disposed when
                                 // the using block ends; the caller owns the returned bitmap.
-                                return bitmap.Copy() != null ? bitmap.Copy() : SKBitmap.FromImage(SKImage.FromBitmap(bitmap));
+                                return bitmap.Copy() ?? SKBitmap.FromImage(SKImage.FromBitmap(bitmap));
                             }
 
                         // RightTop needs a 90 degree clockwise turn: width and height swap, and
@@ -485,7 +497,7 @@ namespace MinnanoMeishi
                                     canvas.RotateDegrees(90);
                                     canvas.DrawBitmap(bitmap, 0, 0);
 
-                                    return rotatedBitmap.Copy() != null ? rotatedBitmap.Copy() : SKBitmap.FromImage(SKImage.FromBitmap(rotatedBitmap));
+                                    return rotatedBitmap.Copy() ?? SKBitmap.FromImage(SKImage.FromBitmap(rotatedBitmap));
                                 }
                             }
 
@@ -500,12 +512,12 @@ namespace MinnanoMeishi
                                     canvas.RotateDegrees(270);
                                     canvas.DrawBitmap(bitmap, 0, 0);
 
-                                    return rotatedBitmap.Copy() != null ? rotatedBitmap.Copy() : SKBitmap.FromImage(SKImage.FromBitmap(rotatedBitmap));
+                                    return rotatedBitmap.Copy() ?? SKBitmap.FromImage(SKImage.FromBitmap(rotatedBitmap));
                                 }
                             }
 
                         default:
-                            return bitmap.Copy() != null ? bitmap.Copy() : SKBitmap.FromImage(SKImage.FromBitmap(bitmap));
+                            return bitmap.Copy() ?? SKBitmap.FromImage(SKImage.FromBitmap(bitmap));
                     }
                 }
             }
@@ -526,11 +538,16 @@ namespace MinnanoMeishi
 
             var list = new List<string>();
             list.Add(path);
-            // GetRotatedBitmap returns null when the file cannot be read, and the Width access
-            // below would then throw.
+            // GetRotatedBitmap returns null when the file cannot be read, and the file is then
+            // left as saved.
+            using (newBitmap)
             using (var sourceBitmap = GetRotatedBitmap(list))
             {
                 // nullの可能性があるがパス
+                if (sourceBitmap == null)
+                {
+                    return;
+                }
                 using (var surface = SKSurface.Create(newBitmap.Info))
                 {
                     using (var canvas = surface.Canvas)
@@ -566,7 +583,8 @@ namespace MinnanoMeishi
                         
                         canvas.DrawBitmap(sourceBitmap, new SKRect(0, 0, sourceBitmap.Width, sourceBitmap.Height), destRect2, new SKPaint());
 
-                        using (var data = surface.Snapshot().Encode(SKEncodedImageFormat.Png, 100))
+                        using (var snapshot = surface.Snapshot())
+                        using (var data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                         {
                             var newImageData = data.ToArray();
 
@@ -635,7 +653,8 @@ namespace MinnanoMeishi
                             var destRect2 = new SKRect(0, 0, (float)newOrgWidth, (float)newOrgHeight);
                             canvas.DrawBitmap(sourceBitmap, new SKRect(0, 0, sourceBitmap.Width, sourceBitmap.Height), destRect2, new SKPaint());
 
-                                using (var data = surface.Snapshot().Encode(SKEncodedImageFormat.Png, 100))
+                                using (var snapshot = surface.Snapshot())
+                                using (var data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                                 {
                                 var newImageData = data.ToArray();
 

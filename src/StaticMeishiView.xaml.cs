@@ -126,6 +126,10 @@ namespace MinnanoMeishi
             // This rebuilds every child from scratch. It runs both when the items change and when
             // FrameVisible changes, because frame visibility is only applied at creation.
             TemplateItemDrawView.Children.Clear();
+            if (ItemsSource == null)
+            {
+                return;
+            }
             foreach (EditTemplateItem item in ItemsSource)
             {
                 var editTemplateItemView = new EditTemplateItemView();
@@ -256,6 +260,11 @@ namespace MinnanoMeishi
         void SetBgPictureParam(string path, SKBitmap bitmap)
         {
             BgPicture.Source = path;
+            // A file that is missing or cannot be decoded has no size to fit to.
+            if (bitmap == null)
+            {
+                return;
+            }
 
             // The image is sized to aspect-fill the board, so at scale 1 and zero translation it
             // covers the board on both axes.

@@ -22,7 +22,9 @@ namespace MinnanoMeishi
         /// <summary>
         /// Object-valued properties like these are not stored as columns by SQLite-net.
         /// </summary>
+        [SQLite.Ignore]
         public TemplateBase FrontTemplate { get; set; }
+        [SQLite.Ignore]
         public TemplateBase BackTemplate { get; set; }
     }
 }

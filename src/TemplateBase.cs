@@ -111,11 +111,11 @@ namespace MinnanoMeishi
         {
             // This gives half the difference between the bleed width and the cut width, in display
             // units, with the bleed width mapped onto 311 * WidthScale. Both SVG paths are parsed
-            // again on every get.
+            // again on every get and disposed when it returns.
             get
             {
-                SKPath bleedPath = SKPath.ParseSvgPathData(MeishiSizeManager.HorizontalMeishiBleedLinePath);
-                SKPath cutPath = SKPath.ParseSvgPathData(MeishiSizeManager.HorizontalMeishiCutLinePath);
+                using SKPath bleedPath = SKPath.ParseSvgPathData(MeishiSizeManager.HorizontalMeishiBleedLinePath);
+                using SKPath cutPath = SKPath.ParseSvgPathData(MeishiSizeManager.HorizontalMeishiCutLinePath);
 
                 //横名刺の仕上がりにフィットさせるために必要な拡大率を計算する
                 float fillScale = (float)ExMath.GetAspectFillRatio(MeishiSizeManager.MeishiLongSideBaseSize,

@@ -30,18 +30,18 @@ namespace MinnanoMeishi
                     // The command parameter must be a boxed int template index.
                     TempList.ScrollTo((int)_obj, position: ScrollToPosition.Start, animate: false);
                 });
+            };
 
-                //　テンプレート(中央表示)のindexに合わせてカテゴリリストをスクロール
-                TempList.Scrolled += (_obj, _e) =>
+            //　テンプレート(中央表示)のindexに合わせてカテゴリリストをスクロール
+            TempList.Scrolled += (_obj, _e) =>
+            {
+                var Index = ((TemplateSelectPageViewModel)this.BindingContext).GetCenterItemCtgIndex(_e.CenterItemIndex);
+                // A negative index means no category matches the centred template, so the
+                // category list stays where it is.
+                if (Index >= 0)
                 {
-                    var Index = ((TemplateSelectPageViewModel)this.BindingContext).GetCenterItemCtgIndex(_e.CenterItemIndex);
-                    // A negative index means no category matches the centred template, so the
-                    // category list stays where it is.
-                    if (Index >= 0)
-                    {
-                        CtgList.ScrollTo(Index, position: ScrollToPosition.Center, animate: true);
-                    }
-                };
+                    CtgList.ScrollTo(Index, position: ScrollToPosition.Center, animate: true);
+                }
             };
         }
 

@@ -277,7 +277,7 @@ namespace MinnanoMeishi
 				// For back selection the orientation filter uses the first list entry, which is
 				// always either the chosen front's own back design or the blank back card, both
 				// carrying the card's orientation.
-				template = templateList.OrderBy(o => o.Priority).Where(w => w.CategoryId == ctgId && w.FrontTemplate.CardDirection == TemplateItemsSource[0].CardDirection).FirstOrDefault();
+				template = templateList.OrderBy(o => o.Priority).Where(w => w.CategoryId == ctgId && w.BackTemplate.CardDirection == TemplateItemsSource[0].CardDirection).FirstOrDefault();
 			}
 
 			// テンプレートスライド制御

@@ -1152,7 +1152,7 @@ namespace MinnanoMeishi
 
             //返却されたテキストが印刷可能領域内か確認を行う
             //カードの向きを加味してデータを作成しているため、下記計算でOK
-            if ((!resp.Data.InRange) && (newTextFlag))
+            if ((resp.Status == 0) && (!resp.Data.InRange) && (newTextFlag))
             {
                 //横方向の位置から見てテキストを配置できる領域をはみ出すか
                 if (cardOrientation == 1)

@@ -362,8 +362,8 @@ namespace MinnanoMeishi
         }
 
         /// <summary>
-        /// Blocks until the template list arrives. A non-zero status gives an empty list, which
-        /// CreateFrontTemplate and CreateBackTemplate turn into null.
+        /// Blocks until the template list arrives. A non-zero status or a failed request gives an
+        /// empty list, which CreateFrontTemplate and CreateBackTemplate turn into null.
         /// </summary>
         List<Template> GetTemplateData()
         {
@@ -385,7 +385,7 @@ namespace MinnanoMeishi
                     // 終了処理
                     cmp.SetResult(new List<Template>());
                 }
-            });
+            }).ContinueWith(t => cmp.TrySetResult(new List<Template>()), TaskContinuationOptions.OnlyOnFaulted);
 
             return cmp.Task.Result;
         }
@@ -946,17 +946,18 @@ namespace MinnanoMeishi
 
                     // PickerItem holds Amount i at index i-1, so a stored Order of 3 selects index
                     // 2, which is Amount 3. An Order of 0 or less falls back to the first entry
-                    // (Amount 1).
+                    // (Amount 1). An Order past the list (a lower limit now, or no list) selects
+                    // nothing and keeps the stored amount.
                     if (set.Order > 0)
                     {
                         // Assigning here runs the SelectedPickerData setter. Because the field is
                         // still null, it passes the equality guard, checks the cart limit, writes
                         // the amount back to the Set row and fires UpdatePriceCmd.
-                        tmp.SelectedPickerData = PickerItem[(set.Order - 1)];
+                        tmp.SelectedPickerData = PickerItem.ElementAtOrDefault(set.Order - 1);
                     }
                     else
                     {
-                        tmp.SelectedPickerData = PickerItem[0];
+                        tmp.SelectedPickerData = PickerItem.FirstOrDefault();
                     }
 
                     // SizePickerItem holds Amount 1 (regular) at index 0 and Amount 2 (small) at
@@ -1390,7 +1391,7 @@ namespace MinnanoMeishi
         /// <summary>
         /// Combines the server template design for cardBase.TemplateID with the card's own
         /// background files and thumbnail. It returns null when the template list could not be
-        /// fetched.
+        /// fetched or no longer holds that template.
         /// </summary>
         FrontTemplate CreateFrontTemplate(CardBase cardBase)
         {
@@ -1400,7 +1401,11 @@ namespace MinnanoMeishi
                 return null;
             }
             // When several templates share the ID, the last match is used.
-            TemplateBase frontTemplate = templateList.Where(w => w.Id == cardBase.TemplateID).LastOrDefault().FrontTemplate;
+            TemplateBase frontTemplate = templateList.Where(w => w.Id == cardBase.TemplateID).LastOrDefault()?.FrontTemplate;
+            if (frontTemplate == null)
+            {
+                return null;
+            }
 
             // テンプレートのデザインをセット
             FrontTemplate tmp = new FrontTemplate
@@ -1451,7 +1456,11 @@ namespace MinnanoMeishi
                 };
             }
 
-            TemplateBase backTemplate = templateList.Where(w => w.Id == cardBase.TemplateID).LastOrDefault().BackTemplate;
+            TemplateBase backTemplate = templateList.Where(w => w.Id == cardBase.TemplateID).LastOrDefault()?.BackTemplate;
+            if (backTemplate == null)
+            {
+                return null;
+            }
 
             // テンプレートのデザインをセット
             BackTemplate tmp = new BackTemplate

@@ -46,7 +46,7 @@ namespace MinnanoMeishi.Droid
 
         /// <summary>
         /// The script runs as given; its result comes back as evaluateJavascript gives it, JSON-encoded
-        /// (a JavaScript null as "null"). CustomWebView.CustomEvaluateJavaScriptAsync trims the quotes.
+        /// (a JavaScript null as "null"). CustomWebView.CustomEvaluateJavaScriptAsync decodes a JSON string.
         /// </summary>
         Task<string> OnCustomEvaluateJavaScriptRequested(string script)
         {

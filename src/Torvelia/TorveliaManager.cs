@@ -131,7 +131,7 @@ namespace Torvelia
         /// Returns null on any exception, including timeout, network failure or bad JSON, so
         /// callers must check for null before reading the result.
         /// </summary>
-        private static async Task<T> PostJson<T>(string url, object parameter, int timeoutSeconds = DEFAULT_TIME_OUT_SECOND) where T : ResponseBase
+        private static async Task<T> PostJson<T>(string url, object parameter, int timeoutSeconds = DEFAULT_TIME_OUT_SECOND) where T : ResponseBase, new()
         {
             // A new client per call is disposed when the block ends, so no connection is reused
             // between posts.
@@ -157,12 +157,9 @@ namespace Torvelia
                     {
                         // On a non-success status only HttpStatus is set; Status stays 0, equal to
                         // Succeeded, so callers must check HttpStatus as well.
-                        var errorResult = new ResponseBase();
+                        var errorResult = new T();
                         errorResult.HttpStatus = posttask.StatusCode;
-                        // This cast works only when T is ResponseBase itself; for any subclass it
-                        // throws, the catch below turns that into a null return, and the HTTP
-                        // status is lost.
-                        return (T)errorResult;
+                        return errorResult;
                     }
 
                 }

@@ -103,6 +103,24 @@ namespace CardApp.Tests
         }
 
         [Fact]
+        public void SetAboveTheServersLimitStaysInTheCart()
+        {
+            var phone = app.StartOnTopPage();
+            app.MakeCard("鈴木 花子");
+            phone.Do("tap カート");
+            app.AddOneCardSet(0);
+            // Stored while the limit was higher than the server's 10 now.
+            var manager = new SetManager();
+            var set = manager.GetCartItems().Single();
+            set.Order = 12;
+            manager.UpdateItem(set);
+            phone.Do("tap マイ名刺");
+
+            Assert.Contains("合計 12セット", phone.Do("tap カート"));
+            Assert.Equal(12, manager.GetCartItems().Single().Order);
+        }
+
+        [Fact]
         public void PreviewShowsEachSideAndRemovingASetAsksFirst()
         {
             var phone = TwoSingleSets();

@@ -122,6 +122,28 @@ namespace CardApp.Tests
         }
 
         [Fact]
+        public void ItemTurnedAQuarterIsHitAllOver()
+        {
+            var phone = EditSavedCard();
+            var editor = (CardEditPageViewModel)phone.CurrentPage.BindingContext;
+            int group = Constants.TextAttributeList[nameof(CacheInputData.Group1)];
+            phone.Do("touch GestureView 100 25");
+            phone.Do("tapview MeishiView");
+            phone.Do("slide AngleSlider -90");
+            var company = editor.ItemsSource.Single(i => i.TextAttribute == group);
+            double centreX = (company.X + company.Width / 2) * company.DisplayScale;
+            double centreY = (company.Y + company.Height / 2) * company.DisplayScale;
+            // A tap at the centre leaves nothing selected; one above it, inside the turned item, selects it.
+            phone.Do($"touch GestureView {centreX:0} {centreY:0}");
+            phone.Do("tapview MeishiView");
+            Assert.DoesNotContain(editor.ItemsSource, i => i.IsSelected);
+            phone.Do($"touch GestureView {centreX:0} {centreY - 10:0}");
+            phone.Do("tapview MeishiView");
+
+            Assert.True(editor.ItemsSource.Single(i => i.TextAttribute == group).IsSelected);
+        }
+
+        [Fact]
         public void ResizedTextIsDrawnAgainAtItsNewSize()
         {
             var phone = EditSavedCard();
@@ -161,7 +183,14 @@ namespace CardApp.Tests
         public void BackgroundPhotoGoesIntoTheCard()
         {
             string photo = AppFixture.Photo(SKColors.OrangeRed);
+            string notPicture = Path.Combine(Path.GetDirectoryName(photo), "note.png");
+            File.WriteAllText(notPicture, "not a picture");
             var phone = EditSavedCard();
+            // A file that is no picture is refused with a notice.
+            phone.Do("tap BgImgBtn");
+            Assert.Contains("画像が読み込めませんでした", phone.Do("photo " + notPicture));
+            phone.Do("answer 閉じる");
+            phone.Do("back");
             phone.Do("tap BgImgBtn");
             phone.Do("photo " + photo);
             phone.Do("pan StaticMeishiView 0 -5");
@@ -175,6 +204,33 @@ namespace CardApp.Tests
             {
                 Assert.Contains(thumbnail.Pixels, p => p.Red > 200 && p.Green < 120 && p.Blue < 80);
             }
+        }
+
+        [Fact]
+        public void CardWhoseTemplateIsWithdrawnIsRefusedWithAnError()
+        {
+            var phone = app.StartOnTopPage();
+            app.MakeCard("鈴木 花子");
+            var front = Side(1);
+            front.TemplateID = 999;
+            new CardBaseManager().SaveItem(front);
+
+            // Editing it shows the error and leaves the next tap free.
+            phone.Do("item MyCardList 0");
+            phone.Do("tap EditBtn");
+            phone.Do("answer このまま編集する");
+            Assert.Contains("エラーが発生しました", phone.Do("wait 1000"));
+            phone.Do("answer 閉じる");
+            Assert.Contains("このまま編集する", phone.Do("tap EditBtn"));
+            phone.Do("answer キャンセル");
+
+            // Ordering it fails the send.
+            phone.Do("tap カート");
+            app.AddOneCardSet(0);
+            phone.Do("tap 注文へ進む");
+            Assert.Contains("データの送信に失敗しました", phone.Do("tap データを送信"));
+            phone.Do("answer 閉じる");
+            Assert.Contains("#DataSendBtn", phone.Screen());
         }
 
         [Fact]
