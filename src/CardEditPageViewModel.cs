@@ -89,7 +89,7 @@ namespace MinnanoMeishi
         {
             string result = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CanProtrudeStamps), new ReqUdid());
             RespCanProtrudeStamps resp = JsonConvert.DeserializeObject<RespCanProtrudeStamps>(result);
-            if (resp.Status == 0)
+            if (resp.Status == APIManager.APIStatus.Succeeded)
             {
                 Constants.CanProtrudeStampIds = resp.Data.StampIdList;
             }

@@ -78,7 +78,7 @@ namespace MinnanoMeishi
             pickerItem = new List<PickerData>();
             pickerItem.Add(new PickerData() { Amount = 0, PickerDisplayVal = 0.ToString() + "枚" });
 
-            for (var i = 1; i <= 40; i++)
+            for (var i = 1; i <= Constants.CardNumberInSet; i++)
             {
                 pickerItem.Add(new PickerData() { Amount = i, PickerDisplayVal = i.ToString() + "枚" });
 

@@ -79,12 +79,12 @@ namespace MinnanoMeishi
                 {
                     // Every database file is posted even after one fails; a single failure flag is
                     // checked once the loop ends.
-                    var res = APIManager.PostFile(APIManager.GetNorvivelAPI("error_file_upload.php"), item.Value, item.Key, postData, "file");
+                    var res = APIManager.PostFile(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.ErrorFileUpload), item.Value, item.Key, postData, "file");
 
                     var resposeText = await res;
                     // A Status other than 0 in the reply counts as a failure.
                     var resJson = JsonConvert.DeserializeObject<ResponseBase>(resposeText);
-                    if (resJson.Status != 0)
+                    if (resJson.Status != APIManager.APIStatus.Succeeded)
                     {
                         isError = true;
                     }
@@ -251,11 +251,11 @@ namespace MinnanoMeishi
             }
 
             // Posts to the same endpoint as the database files, using the form field "file".
-            var res = APIManager.PostFile(APIManager.GetNorvivelAPI("error_file_upload.php"), imgData, fileName, postData, "file");
+            var res = APIManager.PostFile(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.ErrorFileUpload), imgData, fileName, postData, "file");
 
             var resposeText = await res;
             var resJson = JsonConvert.DeserializeObject<ResponseBase>(resposeText);
-            if (resJson.Status != 0)
+            if (resJson.Status != APIManager.APIStatus.Succeeded)
             {
                 return false;
             }

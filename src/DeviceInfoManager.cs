@@ -326,7 +326,7 @@ namespace MinnanoMeishi
                 string strResult = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.AddDevice), userData, null, 5, false);
                 ResponseBase response = JsonConvert.DeserializeObject<ResponseBase>(strResult);
                 // TokenHasSentApi is set only on status Succeeded (0). Torvelia is told either way.
-                if (response.Status == 0)
+                if (response.Status == APIManager.APIStatus.Succeeded)
                 {
                     TokenHasSentApi = true;
                 }

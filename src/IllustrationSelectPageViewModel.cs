@@ -20,7 +20,7 @@ namespace MinnanoMeishi
 		public IllustrationSelectPageViewModel(CardOrientation cardOrientation, int type)
 		{
 			// Server designs carry a Direction field: 1 is kept for landscape, 2 for portrait.
-			int direction = 1;
+			int direction = (int)AppConst.DirectionCard.Horizontal;
 			if (cardOrientation == CardOrientation.Horizontal)
 			{
 				FlowColumnCount = 2;
@@ -30,7 +30,7 @@ namespace MinnanoMeishi
 			{
 				FlowColumnCount = 3;
 				RowHeight = 180 * DisplaySizeManager.WidthScale;
-				direction = 2;
+				direction = (int)AppConst.DirectionCard.Vertical;
             }
 
 			// Any type other than 1 or 2 leaves the API name empty and the list is never filled.
@@ -38,11 +38,11 @@ namespace MinnanoMeishi
 
 			if (type == 1)
             {
-				apiName = APIManager.GetNorvivelAPI("get_base_design.php");
+				apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetBaseDesign);
 			}
 			else if (type == 2)
             {
-				apiName = APIManager.GetNorvivelAPI("get_frame_design.php");
+				apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetFrameDesign);
 			}
 
 			ItemsSource = new ObservableCollection<ListItem>();
@@ -59,18 +59,18 @@ namespace MinnanoMeishi
 
 				// Only status 0 fills the grid; any other status leaves it empty without a
 				// message.
-				if (responce.Status == 0)
+				if (responce.Status == APIManager.APIStatus.Succeeded)
 				{
 					List<DesignList> designList = null;
 
 					if (type == 1)
 					{
-						apiName = APIManager.GetNorvivelAPI("get_base_design.php");
+						apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetBaseDesign);
 						designList = responce.Data.BaseDesignList;
 					}
 					else if (type == 2)
 					{
-						apiName = APIManager.GetNorvivelAPI("get_frame_design.php");
+						apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetFrameDesign);
 						designList = responce.Data.BaseFrameList;
 					}
 

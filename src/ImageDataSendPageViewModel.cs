@@ -200,10 +200,10 @@ namespace MinnanoMeishi
 
             System.Threading.Tasks.Task.Run(async () =>
             {
-                string resultContent = await APIManager.Post(APIManager.GetNorvivelAPI("get_template_data.php"), new ReqUdid(), null, 30, true);
+                string resultContent = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetTemplateData), new ReqUdid(), null, APIManager.DefaultTimeoutSecond, true);
                 RespGetTemplateData result = Newtonsoft.Json.JsonConvert.DeserializeObject<RespGetTemplateData>(resultContent);
 
-                if (result.Status == 0)
+                if (result.Status == APIManager.APIStatus.Succeeded)
                 {
                     comp.SetResult(result.Data.TemplateList);
                 }
@@ -350,13 +350,13 @@ namespace MinnanoMeishi
                         if (String.IsNullOrEmpty(cardBase.BackgroundPicturePath) == false)
                         {
                             //API経由で画像ファイルのアップロード
-                            string fileContent = await HttpManager.UploadImageFile(cardBase.BackgroundPicturePath, APIManager.GetNorvivelAPI("file.php"),false,tokenSource);
+                            string fileContent = await HttpManager.UploadImageFile(cardBase.BackgroundPicturePath, APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.File),false,tokenSource);
                          
                             //アップロードに失敗した場合
                             var result = Newtonsoft.Json.JsonConvert.DeserializeObject<RespFile>(fileContent);
                             // A nonzero status means the upload failed, and the whole order is
                             // abandoned rather than sent without the image.
-                            if (result.Status != 0)
+                            if (result.Status != APIManager.APIStatus.Succeeded)
                             {
                                 return false;
                             }
@@ -403,11 +403,11 @@ namespace MinnanoMeishi
                                 string pictureMaterialPath = ContentsManager.GetContentsPath(AppDataFolders.ImageMaterial) + "/" + editItem.ImageName;
 
                                 //API経由で画像ファイルのアップロード
-                                string fileContent = await HttpManager.UploadImageFile(pictureMaterialPath, APIManager.GetNorvivelAPI("file.php"),false,tokenSource);
+                                string fileContent = await HttpManager.UploadImageFile(pictureMaterialPath, APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.File),false,tokenSource);
 
                                 //アップロードに失敗した場合
                                 var result = Newtonsoft.Json.JsonConvert.DeserializeObject<RespFile>(fileContent);
-                                if (result.Status != 0)
+                                if (result.Status != APIManager.APIStatus.Succeeded)
                                 {
                                     return false;
                                 }

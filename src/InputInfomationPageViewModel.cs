@@ -117,7 +117,7 @@ namespace MinnanoMeishi
                         continue;
                     }
                     RespCreateObjectImage resp = await TopPageViewModel.GetTextImage(item, cardDirection);
-                    if (resp.Status != 0 || !await Download(resp.Data.ImageUrl, AppDataFolders.tempTextImage, item))
+                    if (resp.Status != APIManager.APIStatus.Succeeded || !await Download(resp.Data.ImageUrl, AppDataFolders.tempTextImage, item))
                     {
                         return false;
                     }
@@ -135,7 +135,7 @@ namespace MinnanoMeishi
                     }
                     string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateQrImage), new ReqCreateQrImage { url = item.QRCodeUrl, size = item.QRCodeSize });
                     RespCreateObjectImage resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(encRes);
-                    if (resp.Status != 0 || !await Download(resp.Data.ImageUrl, AppDataFolders.tempQrCodeImage, item))
+                    if (resp.Status != APIManager.APIStatus.Succeeded || !await Download(resp.Data.ImageUrl, AppDataFolders.tempQrCodeImage, item))
                     {
                         return false;
                     }

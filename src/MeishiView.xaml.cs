@@ -985,7 +985,7 @@ double materialMinimumSize = 3d;
 		private bool SnsIconCollisionCheck(List<Point> checkRotatePoint) {
 			bool result = false;
 			foreach (EditTemplateItemView editTemplateItemView in TemplateItemDrawView.Children) {
-				if (editTemplateItemView.TemplateItemData.Type != 0) {
+				if (editTemplateItemView.TemplateItemData.Type != ItemType.Picture) {
 					if (!editTemplateItemView.IsSelected) {
 						if (selectedEditItem.TemplateItemData.SnsFlag || editTemplateItemView.TemplateItemData.SnsFlag) {
 							double minX = checkRotatePoint.Min(w => w.X);
@@ -1052,12 +1052,12 @@ double materialMinimumSize = 3d;
 			}
 
 			// A card taller than it is wide is sent as direction 2; otherwise direction 1 is sent.
-			reqCreateObjectImage.cardDirection = 1;
+			reqCreateObjectImage.cardDirection = (int)AppConst.DirectionCard.Horizontal;
 			if (BaseDesign.Width < BaseDesign.Height) {
-				reqCreateObjectImage.cardDirection = 2;
+				reqCreateObjectImage.cardDirection = (int)AppConst.DirectionCard.Vertical;
 			}
 
-			string result = await APIManager.Post(APIManager.GetNorvivelAPI("create_object_image.php"), reqCreateObjectImage);
+			string result = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage), reqCreateObjectImage);
 
 			RespCreateObjectImage resp = null;
 			try {
@@ -1066,7 +1066,7 @@ double materialMinimumSize = 3d;
 			}
 
 			// An unreadable reply, or one without data, counts as a failed request.
-			if (resp?.Status == 0 && resp.Data != null) {
+			if (resp?.Status == APIManager.APIStatus.Succeeded && resp.Data != null) {
 				//ファイル保存
 				string filePath = ContentsManager.GetContentsPath(AppDataFolders.tempTextImage) + "/" + Guid.NewGuid().ToString() + ".png";
 				bool dlResult = await HttpManager.DownloadWebImageFile(resp.Data.ImageUrl, filePath);

@@ -138,7 +138,7 @@ namespace MinnanoMeishi
             {
                 SetID = setId,
                 CardID = cardId,
-                Order = 40 //名刺の部数は40に固定
+                Order = Constants.CardNumberInSet //名刺の部数は40に固定
             };
 
             SetBaseManager setBaseManager = new SetBaseManager();

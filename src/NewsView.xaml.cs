@@ -127,7 +127,7 @@ namespace MinnanoMeishi
                         {
                             DependencyService.Get<IWebService>().Open(new Uri(LinkUrl));
                             var response = await APIManager.Post(
-                                APIManager.GetNorvivelAPI("information_read.php"),
+                                APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.InformationRead),
                                 new ReqInformationRead()
                                 {
                                     TopicId = TopicId

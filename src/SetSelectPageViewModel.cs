@@ -515,7 +515,7 @@ namespace MinnanoMeishi
                 {
                     // CardDirection 2 uses the short side for width. Any other value uses the long
                     // side.
-                    if (FrontCardBase.CardDirection == 2)
+                    if (FrontCardBase.CardDirection == (int)AppConst.DirectionCard.Vertical)
                     {
                         return MeishiSizeManager.TopPageThumbnailShortSideSize * DisplaySizeManager.WidthScale;
                     }
@@ -535,7 +535,7 @@ namespace MinnanoMeishi
                 {
                     // CardDirection 1 uses the short side for height. So width and height swap
                     // between directions 1 and 2.
-                    if (FrontCardBase.CardDirection == 1)
+                    if (FrontCardBase.CardDirection == (int)AppConst.DirectionCard.Horizontal)
                     {
                         return MeishiSizeManager.TopPageThumbnailShortSideSize * DisplaySizeManager.WidthScale;
                     }

@@ -294,7 +294,7 @@ namespace MinnanoMeishi
                     double screenScale;
 
                         // 横原版
-                        if (orientation == 1)
+                        if (orientation == (int)AppConst.DirectionCard.Horizontal)
                         {
                             var targetRate = (double)sourceBitmap.Height / (double)sourceBitmap.Width;
 
@@ -527,7 +527,7 @@ namespace MinnanoMeishi
         {
             SKBitmap newBitmap;
 
-            if (orientation == 1)
+            if (orientation == (int)AppConst.DirectionCard.Horizontal)
             {
                 newBitmap = new SKBitmap((int)MeishiSizeManager.BgImgTrimSizeLongSide, (int)MeishiSizeManager.BgImgTrimSizeShortSide, false);
             }
@@ -553,7 +553,7 @@ namespace MinnanoMeishi
                     using (var canvas = surface.Canvas)
                     {
                         double resoDpi;
-                        if (orientation == 1)
+                        if (orientation == (int)AppConst.DirectionCard.Horizontal)
                         {
                             // Effective dpi from pixel width across the long bleed edge in
                             // centimetres (size divided by 10), assuming mmInch converts
@@ -572,7 +572,7 @@ namespace MinnanoMeishi
                         }
 
                         SKRect destRect2;
-                        if (orientation == 1)
+                        if (orientation == (int)AppConst.DirectionCard.Horizontal)
                         {
                             destRect2 = new SKRect(0,0, MeishiSizeManager.BgImgTrimSizeLongSide, MeishiSizeManager.BgImgTrimSizeShortSide);
                         }

@@ -64,12 +64,12 @@ namespace MinnanoMeishi
 
 		async Task<List<Template>> GetTemplateData()
 		{
-			string resStr = await APIManager.Post(APIManager.GetNorvivelAPI("get_template_data.php"), new ReqUdid());
+			string resStr = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetTemplateData), new ReqUdid());
 
 			var resModel = JsonConvert.DeserializeObject<RespGetTemplateData>(resStr);
 			// Any status other than 0 yields an empty list, so the screen shows no templates
 			// instead of failing.
-			if (resModel.Status == 0)
+			if (resModel.Status == APIManager.APIStatus.Succeeded)
 			{
 				return resModel.Data.TemplateList;
 			}
@@ -91,7 +91,7 @@ namespace MinnanoMeishi
 
 			Task.Run(async () =>
 			{
-				string resStr = await APIManager.Post(APIManager.GetNorvivelAPI("get_category_data.php"), new ReqUdid());
+				string resStr = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetCategoryData), new ReqUdid());
 
 				var resModel = JsonConvert.DeserializeObject<RespGetCategoryData>(resStr);
 				// カテゴリデータ取得成功

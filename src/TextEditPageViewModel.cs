@@ -957,11 +957,11 @@ namespace MinnanoMeishi
                     relativeCharacterColorId = data.relativeCharacterColorId
                 };
 
-                var api = APIManager.GetNorvivelAPI("create_object_image.php");
-                string json = await APIManager.Post(api, data, null, 30, true);
+                var api = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
+                string json = await APIManager.Post(api, data, null, APIManager.DefaultTimeoutSecond, true);
                 var resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
 
-                if (resp.Status == 0)
+                if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
                     CautionVisible = !resp.Data.InRange;
                     TextImageSource = resp.Data.ImageUrl;
@@ -998,11 +998,11 @@ namespace MinnanoMeishi
                 // to date.
                 if (!CheckDataEquals(lastData, lastGetData))
                 {
-                    var api2 = APIManager.GetNorvivelAPI("create_object_image.php");
-                    json = await APIManager.Post(api2, requestDataStack.LastOrDefault(), null, 30, true);
+                    var api2 = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
+                    json = await APIManager.Post(api2, requestDataStack.LastOrDefault(), null, APIManager.DefaultTimeoutSecond, true);
                     resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
 
-                    if (resp.Status == 0)
+                    if (resp.Status == APIManager.APIStatus.Succeeded)
                     {
                         CautionVisible = !resp.Data.InRange;
                         TextImageSource = resp.Data.ImageUrl;
@@ -1134,11 +1134,11 @@ namespace MinnanoMeishi
             }
 
             //サーバーから編集したデータの返却
-            var api = APIManager.GetNorvivelAPI("create_object_image.php");
-            string json = await APIManager.Post(api, data, null, 30, true);
+            var api = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
+            string json = await APIManager.Post(api, data, null, APIManager.DefaultTimeoutSecond, true);
             var resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
 
-            if (resp.Status == 0)
+            if (resp.Status == APIManager.APIStatus.Succeeded)
             {
                 TextImageSource = resp.Data.ImageUrl;
                 TextImageWidth = resp.Data.Width * textDisplayScale;
@@ -1152,10 +1152,10 @@ namespace MinnanoMeishi
 
             //返却されたテキストが印刷可能領域内か確認を行う
             //カードの向きを加味してデータを作成しているため、下記計算でOK
-            if ((resp.Status == 0) && (!resp.Data.InRange) && (newTextFlag))
+            if ((resp.Status == APIManager.APIStatus.Succeeded) && (!resp.Data.InRange) && (newTextFlag))
             {
                 //横方向の位置から見てテキストを配置できる領域をはみ出すか
-                if (cardOrientation == 1)
+                if (cardOrientation == (int)AppConst.DirectionCard.Horizontal)
                 {
                     double tmpWidth = XValue + resp.Data.Width;
                     if (tmpWidth > (MeishiSizeManager.MeishiLongSideBaseSize - MeishiSizeManager.BetweenCutAndDesignLineBaseMargin))
@@ -1205,10 +1205,10 @@ namespace MinnanoMeishi
 
                 // The request is sent again with the fitted size so the server renders the text
                 // inside the printable area.
-                var api2 = APIManager.GetNorvivelAPI("create_object_image.php");
-                json = await APIManager.Post(api2, data, null, 30, true);
+                var api2 = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
+                json = await APIManager.Post(api2, data, null, APIManager.DefaultTimeoutSecond, true);
                 resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
-                if (resp.Status == 0)
+                if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
                     TextImageSource = resp.Data.ImageUrl;
                     TextImageWidth = resp.Data.Width * textDisplayScale;

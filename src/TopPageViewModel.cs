@@ -134,9 +134,9 @@ namespace MinnanoMeishi
             {
 
                 // お知らせ情報取得
-                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI("information.php"), new ReqUdid());
+                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.Information), new ReqUdid());
                 RespInformation resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespInformation>(encRes);
-                if (resp.Status == 0)
+                if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
                     if (resp.Data.UnreadNews != null && 0 < resp.Data.UnreadNews.Count)
                     {
@@ -168,10 +168,10 @@ namespace MinnanoMeishi
                 Constants.SetPrice = 0;
 
                 // カート情報から価格取得
-                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI("get_price.php"), new ReqUdid());
+                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetPrice), new ReqUdid());
 
                 RespGetPrice resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespGetPrice>(encRes);
-                if (resp.Status == 0)
+                if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
                     // 終了処理
                     comp.SetResult(resp.Data.Price);
@@ -222,10 +222,10 @@ namespace MinnanoMeishi
                     }
 
                     // カート内情報から最大値取得
-                    string encRes = await APIManager.Post(APIManager.GetNorvivelAPI("check_order_max_num.php"), new ReqUdid());
+                    string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CheckOrderMaxNum), new ReqUdid());
  
                     RespCheckOrderMaxNum resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespCheckOrderMaxNum>(encRes);
-                    if (resp.Status == 0)
+                    if (resp.Status == APIManager.APIStatus.Succeeded)
                     {
                         List<PickerData> tempList = new List<PickerData>();
 
@@ -299,9 +299,9 @@ namespace MinnanoMeishi
                 if (string.IsNullOrEmpty(udid))
                 {
                     UserData req = new UserData();
-                    var braw = await APIManager.Post(APIManager.GetNorvivelAPI("add_device.php"), req);
+                    var braw = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.AddDevice), req);
                     RespAddDevice resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespAddDevice>(braw);
-                    if (resp.Status == 0 && !string.IsNullOrEmpty(resp.Data.Udid))
+                    if (resp.Status == APIManager.APIStatus.Succeeded && !string.IsNullOrEmpty(resp.Data.Udid))
                     {
                         DeviceInfoManager.Instance.Udid = resp.Data.Udid;
                         udid = DeviceInfoManager.Instance.Udid;
@@ -372,10 +372,10 @@ namespace MinnanoMeishi
 
             Task.Run(async () =>
             {
-                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI("get_template_data.php"), new ReqUdid());
+                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetTemplateData), new ReqUdid());
                 RespGetTemplateData resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespGetTemplateData>(encRes);
 
-                if (resp.Status == 0)
+                if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
                     // 終了処理
                     cmp.SetResult(resp.Data.TemplateList);
@@ -422,7 +422,7 @@ namespace MinnanoMeishi
             {
                 get
                 {
-                    if (FrontCardBase.CardDirection == 2)
+                    if (FrontCardBase.CardDirection == (int)AppConst.DirectionCard.Vertical)
                     {
                         return MeishiSizeManager.TopPageThumbnailShortSideSize * DisplaySizeManager.WidthScale;
                     }
@@ -441,7 +441,7 @@ namespace MinnanoMeishi
             {
                 get
                 {
-                    if (FrontCardBase.CardDirection == 1)
+                    if (FrontCardBase.CardDirection == (int)AppConst.DirectionCard.Horizontal)
                     {
                         return MeishiSizeManager.TopPageThumbnailShortSideSize * DisplaySizeManager.WidthScale;
                     }
@@ -548,7 +548,7 @@ namespace MinnanoMeishi
                 {
                     get
                     {
-                        if (Orientation == 2)
+                        if (Orientation == (int)AppConst.DirectionCard.Vertical)
                         {
                             return longSideSize;
                         }
@@ -563,7 +563,7 @@ namespace MinnanoMeishi
                 {
                     get
                     {
-                        if (Orientation == 1)
+                        if (Orientation == (int)AppConst.DirectionCard.Horizontal)
                         {
                             return longSideSize;
                         }
@@ -1277,7 +1277,7 @@ namespace MinnanoMeishi
         /// </summary>
         bool SaveEditTemplateItem(EditTemplateItemManager editTemplateItemManager, int cardBaseId, EditTemplateItem item, bool backFlag = false)
         {
-            if (item.Type == 0)
+            if (item.Type == ItemType.Picture)
             {
                 return true;
             }
@@ -1501,10 +1501,10 @@ namespace MinnanoMeishi
 
             Task.Run(async () =>
             {
-                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI("get_stamp_data.php"), new ReqUdid());
+                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetStampData), new ReqUdid());
                 RespGetStamp resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespGetStamp>(encRes);
 
-                if (resp.Status == 0)
+                if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
                     foreach (RespGetStamp.StampCategoryList categoryList in resp.Data.StampCategoryList)
                     {
@@ -1541,10 +1541,10 @@ namespace MinnanoMeishi
 
             Task.Run(async () =>
             {
-                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI("get_shape_data.php"), new ReqUdid());
+                string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetShapeData), new ReqUdid());
                 RespGetShape resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespGetShape>(encRes);
 
-                if (resp.Status == 0)
+                if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
                     foreach (RespGetShape.ShapeCategoryList categoryList in resp.Data.ShapeCategoryList)
                     {
@@ -1769,13 +1769,13 @@ namespace MinnanoMeishi
                 relativeCharacterColorId = item.TextEdgeColorID
             };
 
-            string encRes = await APIManager.Post(APIManager.GetNorvivelAPI("create_object_image.php"), req, null, 20);
+            string encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage), req, null, 20);
 
             RespCreateObjectImage resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespCreateObjectImage>(encRes);
-            if (resp.Status != 0)
+            if (resp.Status != APIManager.APIStatus.Succeeded)
             {
                 await Task.Delay(1000);
-                encRes = await APIManager.Post(APIManager.GetNorvivelAPI("create_object_image.php"), req, null, 20);
+                encRes = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage), req, null, 20);
                 resp = Newtonsoft.Json.JsonConvert.DeserializeObject<RespCreateObjectImage>(encRes);
             }
 
@@ -1822,7 +1822,7 @@ namespace MinnanoMeishi
 
                             if (ret != null && ret.Equals(Constants.UseTopPageActionSheetChoice[0]))
                             {
-                                await PageManager.PushAsync<TemplateSelectPage>(new TemplateSelectPageViewModel(1));
+                                await PageManager.PushAsync<TemplateSelectPage>(new TemplateSelectPageViewModel((int)TemplateType.Front));
                             }
                             else if (ret != null && ret.Equals(Constants.UseTopPageActionSheetChoice[1]))
                             {
@@ -1838,7 +1838,7 @@ namespace MinnanoMeishi
                         else
                         {
                             // 新規作成名刺データ生成
-                            await PageManager.PushAsync<TemplateSelectPage>(new TemplateSelectPageViewModel(1));
+                            await PageManager.PushAsync<TemplateSelectPage>(new TemplateSelectPageViewModel((int)TemplateType.Front));
                         }
 
                         ProcessManager.OnComplete();
@@ -2227,12 +2227,12 @@ namespace MinnanoMeishi
                             if (actionResult == button[1])
                             {
                                 await PageManager.PushAsync<TemplateSelectPage>(
-                                    new TemplateSelectPageViewModel(3, new FrontTemplate() { ID = frontTemplate.ID }, backTemplate, new ObservableCollection<EditTemplateItem>(), backEditTemplateList, SelectedItem.Card.ID, delFileList));
+                                    new TemplateSelectPageViewModel((int)TemplateType.FrontEdit, new FrontTemplate() { ID = frontTemplate.ID }, backTemplate, new ObservableCollection<EditTemplateItem>(), backEditTemplateList, SelectedItem.Card.ID, delFileList));
                             }
                             else if (actionResult == button[2])
                             {
                                 await PageManager.PushAsync<TemplateSelectPage>(
-                                    new TemplateSelectPageViewModel(4, frontTemplate, new BackTemplate() { ID = backTemplate.ID }, frontEditTemplateList, new ObservableCollection<EditTemplateItem>(), SelectedItem.Card.ID, delFileList));
+                                    new TemplateSelectPageViewModel((int)TemplateType.BackEdit, frontTemplate, new BackTemplate() { ID = backTemplate.ID }, frontEditTemplateList, new ObservableCollection<EditTemplateItem>(), SelectedItem.Card.ID, delFileList));
                             }
                             else
                             {
