@@ -310,8 +310,7 @@ namespace MinnanoMeishi
                         {
                             // A new set takes the last ID plus one.
                             var setMan = new SetManager();
-                            var lastId = setMan.GetLastID();
-                            SetId = lastId + 1;
+                            SetId = setMan.GetLastID() + 1;
                             setMan.InsertItem(new Set() { ID = SetId, Order = 1, Size = 1,Luster = 1 });
                         }
                         else//リストをリセット
@@ -328,7 +327,7 @@ namespace MinnanoMeishi
                                 CardID = m.CardID,
                                 Order = m.Order
                             };
-                            var result = new SetBaseManager().SaveItem(setBase);
+                            new SetBaseManager().SaveItem(setBase);
                         }
                         
                         //セットの画面に戻す

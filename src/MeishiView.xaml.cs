@@ -487,20 +487,20 @@ double materialMinimumSize = 3d;
 						double x = e.TotalX * Scale + xOffset;
 						double y = e.TotalY * Scale + yOffset;
 
-						double content_a = Content.Width * Content.Scale;
-						double content_b = Content.Height * Content.Scale;
+						double scaledContentWidth = Content.Width * Content.Scale;
+						double scaledContentHeight = Content.Height * Content.Scale;
 
-						double leftSideLimitA = (DisplaySizeManager.displayWidth * Content.Scale - DisplaySizeManager.displayWidth / 2) * -1;
-						double rightSideLimitA = DisplaySizeManager.displayWidth * Content.Scale + DisplaySizeManager.displayWidth / 2 - content_a;
+						double leftSideLimit = (DisplaySizeManager.displayWidth * Content.Scale - DisplaySizeManager.displayWidth / 2) * -1;
+						double rightSideLimit = DisplaySizeManager.displayWidth * Content.Scale + DisplaySizeManager.displayWidth / 2 - scaledContentWidth;
 
-						if (x < leftSideLimitA) x = leftSideLimitA;
-						if (x > rightSideLimitA) x = rightSideLimitA;
+						if (x < leftSideLimit) x = leftSideLimit;
+						if (x > rightSideLimit) x = rightSideLimit;
 
-						double topSideLimitB = (DisplaySizeManager.displayHeight * Content.Scale - DisplaySizeManager.displayHeight / 2) * -1;
-						double buttomSideLimitB = DisplaySizeManager.displayHeight * Content.Scale + DisplaySizeManager.displayHeight / 2 - content_b;
+						double topSideLimit = (DisplaySizeManager.displayHeight * Content.Scale - DisplaySizeManager.displayHeight / 2) * -1;
+						double bottomSideLimit = DisplaySizeManager.displayHeight * Content.Scale + DisplaySizeManager.displayHeight / 2 - scaledContentHeight;
 
-						if (y < topSideLimitB) y = topSideLimitB;
-						if (y > buttomSideLimitB) y = buttomSideLimitB;
+						if (y < topSideLimit) y = topSideLimit;
+						if (y > bottomSideLimit) y = bottomSideLimit;
 
 						Content.TranslationX = x;
 						Content.TranslationY = y;
@@ -983,7 +983,6 @@ double materialMinimumSize = 3d;
 		/// is checked first, then an edge intersection through CollisionCheck.
 		/// </summary>
 		private bool SnsIconCollisionCheck(List<Point> checkRotatePoint) {
-			bool result = false;
 			foreach (EditTemplateItemView editTemplateItemView in TemplateItemDrawView.Children) {
 				if (editTemplateItemView.TemplateItemData.Type != ItemType.Picture) {
 					if (!editTemplateItemView.IsSelected) {
@@ -993,7 +992,7 @@ double materialMinimumSize = 3d;
 							double maxX = checkRotatePoint.Max(w => w.X);
 							double maxY = checkRotatePoint.Max(w => w.Y);
 
-							var checkRotatePoint2 = GestureManager.GetRotatedPoint(editTemplateItemView.X / editTemplateItemView.TemplateItemData.DisplayScale
+							var otherItemRotatePoint = GestureManager.GetRotatedPoint(editTemplateItemView.X / editTemplateItemView.TemplateItemData.DisplayScale
 							, editTemplateItemView.Y / editTemplateItemView.TemplateItemData.DisplayScale
 							, editTemplateItemView.Width / editTemplateItemView.TemplateItemData.DisplayScale
 							, editTemplateItemView.Height / editTemplateItemView.TemplateItemData.DisplayScale
@@ -1002,25 +1001,24 @@ double materialMinimumSize = 3d;
 
 							// Full containment is tested separately, because an item lying wholly
 							// inside another may cross none of its edges.
-							if (minX >= checkRotatePoint2.Min(w => w.X)) {
-								if (maxX <= checkRotatePoint2.Max(w => w.X)) {
-									if (minY >= checkRotatePoint2.Min(w => w.Y)) {
-										if (maxY <= checkRotatePoint2.Max(w => w.Y)) {
+							if (minX >= otherItemRotatePoint.Min(w => w.X)) {
+								if (maxX <= otherItemRotatePoint.Max(w => w.X)) {
+									if (minY >= otherItemRotatePoint.Min(w => w.Y)) {
+										if (maxY <= otherItemRotatePoint.Max(w => w.Y)) {
 											return true;
 										}
 									}
 								}
 							}
 
-							bool chekResult = MultipleFileCommonProcess.CollisionCheck(checkRotatePoint, checkRotatePoint2);
-							if (chekResult) {
+							if (MultipleFileCommonProcess.CollisionCheck(checkRotatePoint, otherItemRotatePoint)) {
 								return true;
 							}
 						}
 					}
 				}
 			}
-			return result;
+			return false;
 		}
 
 		/// <summary>
@@ -1069,9 +1067,7 @@ double materialMinimumSize = 3d;
 			if (resp?.Status == APIManager.APIStatus.Succeeded && resp.Data != null) {
 				//ファイル保存
 				string filePath = ContentsManager.GetContentsPath(AppDataFolders.tempTextImage) + "/" + Guid.NewGuid().ToString() + ".png";
-				bool dlResult = await HttpManager.DownloadWebImageFile(resp.Data.ImageUrl, filePath);
-
-				if (!dlResult) {
+				if (!await HttpManager.DownloadWebImageFile(resp.Data.ImageUrl, filePath)) {
 					return 2;
 				}
 				selectedEditItem.ImageSource = filePath;

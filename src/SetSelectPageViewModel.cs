@@ -174,8 +174,7 @@ namespace MinnanoMeishi
                     return;
                 }
 
-                var cell = itemTappedEventArgs.Item;
-                var model = cell as CardListItem;
+                var model = itemTappedEventArgs.Item as CardListItem;
                 if (model == null)
                 {
                     return;
@@ -346,9 +345,8 @@ namespace MinnanoMeishi
                             var noExtItems = vm.ItemsSource.Where(w => w.PickerItem == null).ToList();
                             if(noExtItems != null && noExtItems.Count > 0)
                             {
-                                // Even share of the remaining budget. sumCount / Count is already
-                                // integer division.
-                                var mok = (int)(Math.Truncate((double)(sumCount / noExtItems.Count)));
+                                // Even share of the remaining budget.
+                                var evenShare = sumCount / noExtItems.Count;
                                 var i = 1;
                                 foreach (var val in noExtItems)
                                 {
@@ -361,7 +359,7 @@ namespace MinnanoMeishi
                                     val.PickerItem = vm.pickerItem;
                                     // The last new item takes whatever budget is left, so the
                                     // total reaches the set size. For example, with a budget of 40
-                                    // and 3 new cards, mok is 13; the first two get 13 each and
+                                    // and 3 new cards, evenShare is 13; the first two get 13 each and
                                     // the last gets 14. If the budget is already used up, the last
                                     // item still gets 1.
                                     if (i >=noExtItems.Count)
@@ -383,9 +381,9 @@ namespace MinnanoMeishi
                                         // remaining budget), each item gets 1. In that case the
                                         // total exceeds the set size, and the edit screen shows
                                         // how many cards to remove.
-                                        if (mok > 0)
+                                        if (evenShare > 0)
                                         {
-                                            val.SelectedPickerData = vm.pickerItem[mok];
+                                            val.SelectedPickerData = vm.pickerItem[evenShare];
                                         }
                                         else
                                         {

@@ -374,7 +374,7 @@ namespace MinnanoMeishi
 
 		FrontTemplate CreateFrontTemplate(TemplateBase templateBase)
 		{
-			var ret = new FrontTemplate
+			return new FrontTemplate
 			{
 				ID = templateBase.ID,
 				ThumbnailImage = templateBase.ThumbnailImage,
@@ -395,13 +395,11 @@ namespace MinnanoMeishi
 				BackgroundPictureHeight = templateBase.BackgroundPictureHeight,
 				Update = templateBase.Update
 			};
-
-			return ret;
 		}
 
 		BackTemplate CreateBackTemplate(TemplateBase templateBase)
 		{
-			var ret = new BackTemplate
+			return new BackTemplate
 			{
 				ID = templateBase.ID,
 				ThumbnailImage = templateBase.ThumbnailImage,
@@ -422,8 +420,6 @@ namespace MinnanoMeishi
 				BackgroundPictureHeight = templateBase.BackgroundPictureHeight,
 				Update = templateBase.Update
 			};
-
-			return ret;
 		}
 
 		/// <summary>
@@ -440,7 +436,7 @@ namespace MinnanoMeishi
 
 			foreach (var templateItem in templateItemBaseList)
 			{
-				var item = new EditTemplateItem
+				ret.Add(new EditTemplateItem
 				{
 					Type = templateItem.Type,
 					TextColorID = templateItem.TextColorID,
@@ -463,8 +459,7 @@ namespace MinnanoMeishi
 					Scale = templateItem.Scale,
 					IsLock = templateItem.IsLock,
 					SnsFlag = templateItem.SnsFlag
-				};
-				ret.Add(item);
+				});
 			}
 
 			return ret;

@@ -23,7 +23,7 @@ namespace MinnanoMeishi
 
         #region フィールド
 
-        int cardOrientation;
+        int cardDirection;
         bool newTextFlag;
 
         public double textDisplayScale = 5;
@@ -757,7 +757,7 @@ namespace MinnanoMeishi
 
         #region メソッド
 
-        public TextEditPageViewModel(EditTemplateItem item, CardEditMode mode, int _cardOrientation)
+        public TextEditPageViewModel(EditTemplateItem item, CardEditMode mode, int _cardDirection)
         {
             // Template mode skips copying the item's size and position below, so they stay at 0.
             if (mode == CardEditMode.Template)
@@ -773,7 +773,7 @@ namespace MinnanoMeishi
             // entry in the edge colour list.
             TextColorItemsSource = ColorManager.GetColorList();
             TextEdgeColorItemsSource = ColorManager.GetColorList();
-            cardOrientation = _cardOrientation;
+            cardDirection = _cardDirection;
             // Line items must exist before SetTextOrientationItems, which reads the selected line
             // type and treats no selection as single-line.
             SetTextLineItems();
@@ -826,12 +826,12 @@ namespace MinnanoMeishi
             EditorVisible = true;
 
             TextColorItemsSource.Where(w => w.ID == item.TextColorID).LastOrDefault().IsSelected = true;
-            var tmp1 = TextEdgeItemsSource.Where(w => w.ID == item.TextDecorationType).LastOrDefault();
-            if (tmp1 != null)
-                tmp1.IsSelected = true;
+            var edgeItem = TextEdgeItemsSource.Where(w => w.ID == item.TextDecorationType).LastOrDefault();
+            if (edgeItem != null)
+                edgeItem.IsSelected = true;
             // An unknown decoration type is treated like no edge (ID 1), keeping the edge colour
             // picker off.
-            if (tmp1 == null || tmp1.ID == 1)
+            if (edgeItem == null || edgeItem.ID == 1)
             {
                 TextEdgeColorEnable = false;
             }
@@ -841,12 +841,12 @@ namespace MinnanoMeishi
                 TextEdgeColorItemsSource.Where(w => w.ID == item.TextEdgeColorID).LastOrDefault().IsSelected = true;
             }
             TextOrientationItemsSource.Where(w => w.ID == item.TextPositionID).LastOrDefault().IsSelected = true;
-            var tmp2 = TextLineItemsSource.Where(w => w.ID == item.TextRowType).LastOrDefault();
-            tmp2.IsSelected = true;
+            var lineItem = TextLineItemsSource.Where(w => w.ID == item.TextRowType).LastOrDefault();
+            lineItem.IsSelected = true;
             // Set after the line type so EditorVisible can follow it; text that fails ValidateText
             // leaves Text null.
             Text = item.Text;
-            if (tmp2.ID == 1)
+            if (lineItem.ID == 1)
             {
                 EditorVisible = false;
             }
@@ -904,7 +904,7 @@ namespace MinnanoMeishi
             {
                 width = WidthValue,
                 height = HeightValue,
-                cardDirection = cardOrientation,
+                cardDirection = cardDirection,
                 textType = TextLineItemsSource.Where(w => w.IsSelected).LastOrDefault().ID,
                 fontSize = FontSizeValue,
                 fontId = FontItemsSource.Where(w => w.IsSelected).LastOrDefault().ID,
@@ -957,8 +957,7 @@ namespace MinnanoMeishi
                     relativeCharacterColorId = data.relativeCharacterColorId
                 };
 
-                var api = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
-                string json = await APIManager.Post(api, data, null, APIManager.DefaultTimeoutSecond, true);
+                string json = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage), data, null, APIManager.DefaultTimeoutSecond, true);
                 var resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
 
                 if (resp.Status == APIManager.APIStatus.Succeeded)
@@ -998,8 +997,7 @@ namespace MinnanoMeishi
                 // to date.
                 if (!CheckDataEquals(lastData, lastGetData))
                 {
-                    var api2 = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
-                    json = await APIManager.Post(api2, requestDataStack.LastOrDefault(), null, APIManager.DefaultTimeoutSecond, true);
+                    json = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage), requestDataStack.LastOrDefault(), null, APIManager.DefaultTimeoutSecond, true);
                     resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
 
                     if (resp.Status == APIManager.APIStatus.Succeeded)
@@ -1104,7 +1102,7 @@ namespace MinnanoMeishi
             {
                 width = WidthValue,
                 height = HeightValue,
-                cardDirection = cardOrientation,
+                cardDirection = cardDirection,
                 textType = TextLineItemsSource.Where(w => w.IsSelected).LastOrDefault().ID,
                 fontSize = FontSizeValue,
                 fontId = FontItemsSource.Where(w => w.IsSelected).LastOrDefault().ID,
@@ -1134,8 +1132,7 @@ namespace MinnanoMeishi
             }
 
             //サーバーから編集したデータの返却
-            var api = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
-            string json = await APIManager.Post(api, data, null, APIManager.DefaultTimeoutSecond, true);
+            string json = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage), data, null, APIManager.DefaultTimeoutSecond, true);
             var resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
 
             if (resp.Status == APIManager.APIStatus.Succeeded)
@@ -1155,7 +1152,7 @@ namespace MinnanoMeishi
             if ((resp.Status == APIManager.APIStatus.Succeeded) && (!resp.Data.InRange) && (newTextFlag))
             {
                 //横方向の位置から見てテキストを配置できる領域をはみ出すか
-                if (cardOrientation == (int)AppConst.DirectionCard.Horizontal)
+                if (cardDirection == (int)AppConst.DirectionCard.Horizontal)
                 {
                     double tmpWidth = XValue + resp.Data.Width;
                     if (tmpWidth > (MeishiSizeManager.MeishiLongSideBaseSize - MeishiSizeManager.BetweenCutAndDesignLineBaseMargin))
@@ -1205,8 +1202,7 @@ namespace MinnanoMeishi
 
                 // The request is sent again with the fitted size so the server renders the text
                 // inside the printable area.
-                var api2 = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage);
-                json = await APIManager.Post(api2, data, null, APIManager.DefaultTimeoutSecond, true);
+                json = await APIManager.Post(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.CreateObjectImage), data, null, APIManager.DefaultTimeoutSecond, true);
                 resp = JsonConvert.DeserializeObject<RespCreateObjectImage>(json);
                 if (resp.Status == APIManager.APIStatus.Succeeded)
                 {
@@ -1285,35 +1281,34 @@ namespace MinnanoMeishi
                 BgImage = "horizontallist_bgimg_long.png",
                 Padding = new Thickness(0, 0, 0, 0)
             });
-            ObservableCollection< TextSettingItem> newItemsSource = tmp;
             var textLine = TextLineItemsSource.Where(w => w.IsSelected).LastOrDefault();
 
             // No selected line type counts as single-line, which gives the full set of six.
             if(textLine == null || textLine.ID == 1)
             {
 
-                newItemsSource.Add(new TextSettingItem()
+                tmp.Add(new TextSettingItem()
                 {
                     ID = 3,
                     Image = "txt_position_horizontal_right.png", //横打ち右
                     BgImage = "horizontallist_bgimg_long.png",
                     Padding = new Thickness(0, 0, 0, 0)
                 });
-                newItemsSource.Add(new TextSettingItem()
+                tmp.Add(new TextSettingItem()
                 {
                     ID = 4,
                     Image = "txt_position_vertical_top.png", //縦打ち上
                     BgImage = "horizontallist_bgimg_long.png",
                     Padding = new Thickness(0, 0, 0, 0)
                 });
-                newItemsSource.Add(new TextSettingItem()
+                tmp.Add(new TextSettingItem()
                 {
                     ID = 5,
                     Image = "txt_position_vertical_center.png", //縦打ち中央
                     BgImage = "horizontallist_bgimg_long.png",
                     Padding = new Thickness(0, 0, 0, 0)
                 });
-                newItemsSource.Add(new TextSettingItem()
+                tmp.Add(new TextSettingItem()
                 {
                     ID = 6,
                     Image = "txt_position_vertical_bottom.png", //縦打ち下
@@ -1323,7 +1318,7 @@ namespace MinnanoMeishi
             }
             else
             {
-                newItemsSource.Add(new TextSettingItem()
+                tmp.Add(new TextSettingItem()
                 {
                     ID = 3,
                     Image = "txt_position_horizontal_right.png", //横打ち右
@@ -1331,7 +1326,7 @@ namespace MinnanoMeishi
                     Padding = new Thickness(0, 0, 16, 0)
                 });
             }
-            TextOrientationItemsSource = newItemsSource;
+            TextOrientationItemsSource = tmp;
         }
 
         //テキストの行数の設定

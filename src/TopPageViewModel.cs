@@ -238,12 +238,11 @@ namespace MinnanoMeishi
                         // empty list.
                         for (int i = 1; i <= Constants.OrderMax; i++)
                         {
-                            PickerData temp = new PickerData()
+                            tempList.Add(new PickerData()
                             {
                                 Amount = i,
                                 PickerDisplayVal = i.ToString()
-                            };
-                            tempList.Add(temp);
+                            });
 
                         }
                         // The list is built on the side and published in one assignment, so
@@ -1042,13 +1041,13 @@ namespace MinnanoMeishi
 
                     // Gives the copy its own thumbnail file. Deleting either card then removes
                     // only that card's files.
-                    string thumbnailImagePath = Guid.NewGuid().ToString() + ".png";
-                    front.ThumbnailImageName = thumbnailImagePath;
+                    string thumbnailImageName = Guid.NewGuid().ToString() + ".png";
+                    front.ThumbnailImageName = thumbnailImageName;
 
                     string copyThumbnailPath
                         = ContentsManager.GetContentsPath(AppDataFolders.FrontThumbnailImage)
                         + "/"
-                        + thumbnailImagePath;
+                        + thumbnailImageName;
 
                     if (FileManager.FileCopy(loop.ThumbnailImagePath, copyThumbnailPath) == false)
                     {
@@ -1117,13 +1116,13 @@ namespace MinnanoMeishi
                     back.BackgroundPictureOrgImgY = loop.BackgroundPictureOrgImgY;
                     back.BackgroundPictureOrgImgScale = loop.BackgroundPictureOrgImgScale;
 
-                    string thumbnailImagePath = Guid.NewGuid().ToString() + ".png";
-                    back.ThumbnailImageName = thumbnailImagePath;
+                    string thumbnailImageName = Guid.NewGuid().ToString() + ".png";
+                    back.ThumbnailImageName = thumbnailImageName;
 
                     string copyThumbnailPath
                         = ContentsManager.GetContentsPath(AppDataFolders.BackThumbnailImage)
                         + "/"
-                        + thumbnailImagePath;
+                        + thumbnailImageName;
 
                     if (FileManager.FileCopy(loop.ThumbnailImagePath, copyThumbnailPath) == false)
                     {
@@ -1312,17 +1311,17 @@ namespace MinnanoMeishi
                 Priority = item.Priority,
             };
 
-            // In these branches copyPath is the existing file and sourcePath the new one. FileCopy
+            // In these branches copyPath is the existing file and destPath the new one. FileCopy
             // takes them in that order.
             if (item.Type == 5)
             {
                 // 画像素材
                 string imageName = Guid.NewGuid().ToString() + ".png";
 
-                string sourcePath = ContentsManager.GetContentsPath(AppDataFolders.ImageMaterial) + "/" + imageName;
+                string destPath = ContentsManager.GetContentsPath(AppDataFolders.ImageMaterial) + "/" + imageName;
                 string copyPath = ContentsManager.GetContentsPath(AppDataFolders.ImageMaterial) + "/" + item.ImageName;
 
-                if (FileManager.FileCopy(copyPath, sourcePath) == false)
+                if (FileManager.FileCopy(copyPath, destPath) == false)
                 {
                     return false;
                 }
@@ -1333,10 +1332,10 @@ namespace MinnanoMeishi
 
                 // The original of an image material lives in ImageMaterialOrgImg. The source is
                 // read from the item's full path rather than from a folder plus name.
-                sourcePath = ContentsManager.GetContentsPath(AppDataFolders.ImageMaterialOrgImg) + "/" + imageName;
+                destPath = ContentsManager.GetContentsPath(AppDataFolders.ImageMaterialOrgImg) + "/" + imageName;
                 copyPath = item.ImageMaterialOrgImg;
 
-                if (FileManager.FileCopy(copyPath, sourcePath) == false)
+                if (FileManager.FileCopy(copyPath, destPath) == false)
                 {
                     return false;
                 }
@@ -1348,10 +1347,10 @@ namespace MinnanoMeishi
                 // QRコード
                 string imageName = Guid.NewGuid().ToString() + ".png";
 
-                string sourcePath = ContentsManager.GetContentsPath(AppDataFolders.QrCodeImage) + "/" + imageName;
+                string destPath = ContentsManager.GetContentsPath(AppDataFolders.QrCodeImage) + "/" + imageName;
                 string copyPath = ContentsManager.GetContentsPath(AppDataFolders.QrCodeImage) + "/" + item.ImageName;
 
-                if (FileManager.FileCopy(copyPath, sourcePath) == false)
+                if (FileManager.FileCopy(copyPath, destPath) == false)
                 {
                     return false;
                 }
@@ -1363,10 +1362,10 @@ namespace MinnanoMeishi
                 // テキスト
                 string imageName = Guid.NewGuid().ToString() + ".png";
 
-                string sourcePath = ContentsManager.GetContentsPath(AppDataFolders.TextImage) + "/" + imageName;
+                string destPath = ContentsManager.GetContentsPath(AppDataFolders.TextImage) + "/" + imageName;
                 string copyPath = ContentsManager.GetContentsPath(AppDataFolders.TextImage) + "/" + item.ImageName;
 
-                if (FileManager.FileCopy(copyPath, sourcePath) == false)
+                if (FileManager.FileCopy(copyPath, destPath) == false)
                 {
                     return false;
                 }
@@ -1408,7 +1407,7 @@ namespace MinnanoMeishi
             }
 
             // テンプレートのデザインをセット
-            FrontTemplate tmp = new FrontTemplate
+            return new FrontTemplate
             {
                 ID = cardBase.ID,
                 CardDirection = cardBase.CardDirection,
@@ -1429,8 +1428,6 @@ namespace MinnanoMeishi
                 ThumbnailImage = cardBase.ThumbnailImageName,
                 Update = cardBase.Update
             };
-
-            return tmp;
         }
 
         BackTemplate CreateBackTemplate(CardBase cardBase)
@@ -1463,7 +1460,7 @@ namespace MinnanoMeishi
             }
 
             // テンプレートのデザインをセット
-            BackTemplate tmp = new BackTemplate
+            return new BackTemplate
             {
                 ID = cardBase.ID,
                 TemplateId = cardBase.TemplateID,
@@ -1484,8 +1481,6 @@ namespace MinnanoMeishi
                 ThumbnailImage = cardBase.ThumbnailImageName,
                 Update = cardBase.Update
             };
-
-            return tmp;
         }
 
         /// <summary>
@@ -1686,10 +1681,10 @@ namespace MinnanoMeishi
             /// 原稿コピー
             string origImageName = Guid.NewGuid().ToString() + ".png";
 
-            string origSourcePath = ContentsManager.GetContentsPath(AppDataFolders.tempImageMaterialOrgImg) + "/" + origImageName;
+            string origDestPath = ContentsManager.GetContentsPath(AppDataFolders.tempImageMaterialOrgImg) + "/" + origImageName;
             string origCopyPath = item.ImageMaterialOrgImg;
 
-            if (FileManager.FileCopy(origCopyPath, origSourcePath) == false)
+            if (FileManager.FileCopy(origCopyPath, origDestPath) == false)
             {
                 return false;
             }
@@ -1698,10 +1693,10 @@ namespace MinnanoMeishi
             item.ImageMaterialOrgImgName = origImageName;
 
             string imageName = Guid.NewGuid().ToString() + ".png";
-            string sourcePath = ContentsManager.GetContentsPath(AppDataFolders.tempImageMaterial) + "/" + imageName;
+            string destPath = ContentsManager.GetContentsPath(AppDataFolders.tempImageMaterial) + "/" + imageName;
             string copyPath = ContentsManager.GetContentsPath(AppDataFolders.ImageMaterial) + "/" + item.ImageName;
 
-            if (FileManager.FileCopy(copyPath, sourcePath) == false)
+            if (FileManager.FileCopy(copyPath, destPath) == false)
             {
                 return false;
             }
@@ -1718,10 +1713,10 @@ namespace MinnanoMeishi
         {
             string imageName = Guid.NewGuid().ToString() + ".png";
 
-            string sourcePath = ContentsManager.GetContentsPath(AppDataFolders.tempTextImage) + "/" + imageName;
+            string destPath = ContentsManager.GetContentsPath(AppDataFolders.tempTextImage) + "/" + imageName;
             string copyPath = ContentsManager.GetContentsPath(AppDataFolders.TextImage) + "/" + item.ImageName;
 
-            if (FileManager.FileCopy(copyPath, sourcePath) == false)
+            if (FileManager.FileCopy(copyPath, destPath) == false)
             {
                 return false;
             }
@@ -1734,10 +1729,10 @@ namespace MinnanoMeishi
         {
             string imageName = Guid.NewGuid().ToString() + ".png";
 
-            string sourcePath = ContentsManager.GetContentsPath(AppDataFolders.tempQrCodeImage) + "/" + imageName;
+            string destPath = ContentsManager.GetContentsPath(AppDataFolders.tempQrCodeImage) + "/" + imageName;
             string copyPath = ContentsManager.GetContentsPath(AppDataFolders.QrCodeImage) + "/" + item.ImageName;
 
-            if (FileManager.FileCopy(copyPath, sourcePath) == false)
+            if (FileManager.FileCopy(copyPath, destPath) == false)
             {
                 return false;
             }
@@ -1973,8 +1968,7 @@ namespace MinnanoMeishi
                             // カート内に同じ名刺が存在したら処理中止
                             if (InCartCheck(SelectedItem.Card.ID) == true)
                             {
-                                string tempString = "カートに入っているため編集できません。" + System.Environment.NewLine + "カートから削除し編集してください。";
-                                await Application.Current.MainPage.DisplayAlert("", tempString, "閉じる");
+                                await Application.Current.MainPage.DisplayAlert("", "カートに入っているため編集できません。" + System.Environment.NewLine + "カートから削除し編集してください。", "閉じる");
                                 ProcessManager.OnComplete();
                                 return;
                             }
@@ -2000,8 +1994,7 @@ namespace MinnanoMeishi
                                     message = "裏面のテンプレートを選び直します。現在使用中の裏面デザインはすべて削除されます。よろしいですか？";
                                 }
 
-                                bool tempBool = await Application.Current.MainPage.DisplayAlert("", message, "はい", "いいえ");
-                                if (tempBool == false)
+                                if (await Application.Current.MainPage.DisplayAlert("", message, "はい", "いいえ") == false)
                                 {
                                     ProcessManager.OnComplete();
                                     return;
@@ -2147,8 +2140,7 @@ namespace MinnanoMeishi
                             // and nothing is copied.
                             if (string.IsNullOrEmpty(frontTemplate.BackgroundOriginalPicture) == false)
                             {
-                                bool ret = FileManager.FileCopy(frontTemplate.BackgroundOriginalPicture, Constants.FrontBgOrgImgPath);
-                                if (ret == false)
+                                if (FileManager.FileCopy(frontTemplate.BackgroundOriginalPicture, Constants.FrontBgOrgImgPath) == false)
                                 {
                                     DependencyService.Get<IDialogService>().ProgressDialogClose();
                                     // ファイル有効期限切れ
@@ -2160,8 +2152,7 @@ namespace MinnanoMeishi
 
                             if (string.IsNullOrEmpty(backTemplate.BackgroundOriginalPicture) == false)
                             {
-                                bool ret = FileManager.FileCopy(backTemplate.BackgroundOriginalPicture, Constants.BackBgOrgImgPath);
-                                if (ret == false)
+                                if (FileManager.FileCopy(backTemplate.BackgroundOriginalPicture, Constants.BackBgOrgImgPath) == false)
                                 {
                                     DependencyService.Get<IDialogService>().ProgressDialogClose();
                                     // ファイル有効期限切れ
@@ -2174,8 +2165,7 @@ namespace MinnanoMeishi
 
                             if (string.IsNullOrEmpty(frontTemplate.BackgroundPicture) == false)
                             {
-                                bool ret = FileManager.FileCopy(frontTemplate.BackgroundPicture, Constants.FrontBgImgPath);
-                                if (ret == false)
+                                if (FileManager.FileCopy(frontTemplate.BackgroundPicture, Constants.FrontBgImgPath) == false)
                                 {
                                     DependencyService.Get<IDialogService>().ProgressDialogClose();
                                     // ファイル有効期限切れ
@@ -2187,8 +2177,7 @@ namespace MinnanoMeishi
 
                             if (string.IsNullOrEmpty(backTemplate.BackgroundPicture) == false)
                             {
-                                bool ret = FileManager.FileCopy(backTemplate.BackgroundPicture, Constants.BackBgImgPath);
-                                if (ret == false)
+                                if (FileManager.FileCopy(backTemplate.BackgroundPicture, Constants.BackBgImgPath) == false)
                                 {
                                     DependencyService.Get<IDialogService>().ProgressDialogClose();
                                     // ファイル有効期限切れ
@@ -2247,8 +2236,6 @@ namespace MinnanoMeishi
                             CreateSetPageViewModel vm = new CreateSetPageViewModel(isModal: true, SelectedCartItem.SetId);
                             // 編集の時は元データを復元
                             vm.ItemsSource = new ObservableCollection<CreateSetPageViewModel.ListItem>();
-
-                            int total = Constants.CardNumberInSet;
 
                             foreach (CartListItem.CartItem loop in SelectedCartItem.SetMeishiItemSource)
                             {
@@ -2375,9 +2362,7 @@ namespace MinnanoMeishi
                 {
                     if (obj is ItemTappedEventArgs eventArgs)
                     {
-                        object selectItem = eventArgs.Item;
-
-                        if (selectItem is MyCardListItem model)
+                        if (eventArgs.Item is MyCardListItem model)
                         {
                             ProcessManager.CanInvoke(() =>
                             {
@@ -2425,9 +2410,7 @@ namespace MinnanoMeishi
                 {
                     if (obj is ItemTappedEventArgs eventArgs)
                     {
-                        object selectItem = eventArgs.Item;
-
-                        if (selectItem is CartListItem model)
+                        if (eventArgs.Item is CartListItem model)
                         {
                             ProcessManager.CanInvoke(() =>
                             {
