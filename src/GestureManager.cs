@@ -57,7 +57,6 @@ namespace MinnanoMeishi
                 // zero and the result NaN, so the comparison fails and 0 is returned.
                 double x1 = touchPoint.X - (minX);
                 double x2 = (p.Where(val => val.Y.Equals(minY)).LastOrDefault().X) - (touchPoint.X);
-                double rvalX = ((x2 * minX) + (x1 * p.Where(val => val.Y.Equals(minY)).LastOrDefault().X)) / (x1 + x2);
                 double rvalY = ((x2 * (p.Where(val => val.X.Equals(minX)).LastOrDefault().Y)) + (x1 * minY)) / (x1 + x2);
                 // The edge tests compare only the interpolated Y against the touch, so the result
                 // depends on which corner LastOrDefault picks when two corners share the same
@@ -82,7 +81,6 @@ namespace MinnanoMeishi
                 // below the minimum.
                 double x1 = touchPoint.X - (p.Where(val => val.Y <= minY).LastOrDefault().X);
                 double x2 = (maxX - touchPoint.X);
-                double rvalX = ((x2 * (p.Where(val => val.Y.Equals(minY)).LastOrDefault().X)) + (x1 * maxX)) / (x1 + x2);
                 double rvalY = ((x2 * minY) + (x1 * (p.Where(val => val.X.Equals(maxX)).LastOrDefault().Y))) / (x1 + x2);
                 if (rvalY <= touchPoint.Y)
                 {
@@ -103,7 +101,6 @@ namespace MinnanoMeishi
             {
                 double x1 = touchPoint.X - (p.Where(val => val.Y.Equals(maxY)).LastOrDefault().X);
                 double x2 = (maxX - touchPoint.X);
-                double rvalX = ((x2 * (p.Where(val => val.Y.Equals(maxY)).LastOrDefault().X)) + (x1 * maxX)) / (x1 + x2);
                 double rvalY = ((x2 * (maxY)) + (x1 * (p.Where(val => val.X.Equals(maxX)).LastOrDefault().Y))) / (x1 + x2);
                 if (rvalY >= touchPoint.Y)
                 {
@@ -122,7 +119,6 @@ namespace MinnanoMeishi
                 ) {
                 double x1 = touchPoint.X - (minX);
                 double x2 = (p.Where(val => val.Y.Equals(maxY)).LastOrDefault().X) - (touchPoint.X);
-                double rvalX = ((x2 * minX) + (x1 * (p.Where(val => val.Y.Equals(maxY)).LastOrDefault().X))) / (x1 + x2);
                 double rvalY = ((x2 * (p.Where(val => val.X.Equals(minX)).LastOrDefault().Y)) + (x1 * maxY)) / (x1 + x2);
                 if (rvalY >= touchPoint.Y)
                 {
@@ -193,12 +189,12 @@ namespace MinnanoMeishi
             Point rotatedPointRightBottom = new Point((double)(allPointOriginalPointX3 * cos - allPointOriginalPointY3 * sin), (double)(allPointOriginalPointX3 * sin + allPointOriginalPointY3 * cos));
             Point rotatedPointLeftBottom = new Point((double)(allPointOriginalPointX4 * cos - allPointOriginalPointY4 * sin), (double)(allPointOriginalPointX4 * sin + allPointOriginalPointY4 * cos));
 
-            Point Pln1 = new Point((double)(new Decimal(rotatedPointLeftTop.X) + offsetX), (double)(new Decimal(rotatedPointLeftTop.Y) + offsetY));
-            Point Pln2 = new Point((double)(new Decimal(rotatedPointRightTop.X) + offsetX), (double)(new Decimal(rotatedPointRightTop.Y) + offsetY));
-            Point Pln3 = new Point((double)(new Decimal(rotatedPointRightBottom.X) + offsetX), (double)(new Decimal(rotatedPointRightBottom.Y) + offsetY));
-            Point Pln4 = new Point((double)(new Decimal(rotatedPointLeftBottom.X) + offsetX), (double)(new Decimal(rotatedPointLeftBottom.Y) + offsetY));
+            Point shiftedLeftTop = new Point((double)(new Decimal(rotatedPointLeftTop.X) + offsetX), (double)(new Decimal(rotatedPointLeftTop.Y) + offsetY));
+            Point shiftedRightTop = new Point((double)(new Decimal(rotatedPointRightTop.X) + offsetX), (double)(new Decimal(rotatedPointRightTop.Y) + offsetY));
+            Point shiftedRightBottom = new Point((double)(new Decimal(rotatedPointRightBottom.X) + offsetX), (double)(new Decimal(rotatedPointRightBottom.Y) + offsetY));
+            Point shiftedLeftBottom = new Point((double)(new Decimal(rotatedPointLeftBottom.X) + offsetX), (double)(new Decimal(rotatedPointLeftBottom.Y) + offsetY));
 
-            return new List<Point>() { Pln1, Pln2, Pln3, Pln4 };
+            return new List<Point>() { shiftedLeftTop, shiftedRightTop, shiftedRightBottom, shiftedLeftBottom };
 
 
 
@@ -210,8 +206,8 @@ namespace MinnanoMeishi
         public static List<Point> GetAnchor0RotatePoint(double x, double y, List<Point> anchorCenterRotationPoints)
         {
 
-            var offX = (double)(anchorCenterRotationPoints[0].X - x);
-            var offY = (double)(anchorCenterRotationPoints[0].Y - y);
+            var offX = anchorCenterRotationPoints[0].X - x;
+            var offY = anchorCenterRotationPoints[0].Y - y;
 
             List<Point> rotatedAnchorCenterRotationPoints = new List<Point>();
             Point t1 = new Point();

@@ -41,6 +41,6 @@ namespace MinnanoMeishi
         public static float BgImgTrimSizeLongSide = 1496;
         public static float BgImgTrimSizeShortSide = 929;
 
-        public static double mmInch = 2.54; // 1インチ当たりのセンチメートル
+        public static double cmPerInch = 2.54; // 1インチ当たりのセンチメートル
     }
 }

@@ -21,10 +21,9 @@ namespace MinnanoMeishi
 		/// <param name="itemRectangle">Item rectangle.</param>
 		public static SKRect GetAspectFillSKRectangle(Rectangle baseRectangle, Rectangle itemRectangle)
 		{
-			var Rect = ExMath.GetAspectFillRectangle(baseRectangle, itemRectangle);
+			var rect = ExMath.GetAspectFillRectangle(baseRectangle, itemRectangle);
 			// Converts a left/top/width/height rectangle to Skia's left/top/right/bottom form.
-			var fillRect = new SKRect((float)Rect.Left, (float)Rect.Top, (float)(Rect.Width + Rect.Left), (float)(Rect.Height + Rect.Top));
-			return fillRect;
+			return new SKRect((float)rect.Left, (float)rect.Top, (float)(rect.Width + rect.Left), (float)(rect.Height + rect.Top));
 		}
 
         /// <summary>
@@ -57,27 +56,25 @@ namespace MinnanoMeishi
                 float cropX = (uncutedSourceBitmap.Width - cropWidth) / 2;
                 float cropY = (uncutedSourceBitmap.Height - cropHeight) / 2;
 
-                var dest = SKRect.Create(cropX, cropY, cropWidth, cropHeight);
-                var source = new SKRect(0, 0, dest.Width, dest.Height);
-                var cropOrigin = new SKRect(cropX, cropY, cropX + cropWidth, cropY + cropHeight);
+                var cropRect = SKRect.Create(cropX, cropY, cropWidth, cropHeight);
+                var destRect = new SKRect(0, 0, cropRect.Width, cropRect.Height);
+                var srcRect = new SKRect(cropX, cropY, cropX + cropWidth, cropY + cropHeight);
 
-                using (var bitmap = new SKBitmap((int)dest.Width, (int)dest.Height, false))
+                using (var bitmap = new SKBitmap((int)cropRect.Width, (int)cropRect.Height, false))
                 {
 
                     using (var surface = SKSurface.Create(bitmap.Info))
                     {
                         using (var canvas = surface.Canvas)
                         {
-                            canvas.DrawBitmap(uncutedSourceBitmap, cropOrigin, source);
+                            canvas.DrawBitmap(uncutedSourceBitmap, srcRect, destRect);
 
                             using (var snapshot = surface.Snapshot())
                             using (var data = snapshot.Encode(SKEncodedImageFormat.Png, 100))
                             {
                                 var newImageData = data.ToArray();
 
-                                var result = FileManager.SaveFile(cropedImagePath, newImageData);
-
-                                return result;
+                                return FileManager.SaveFile(cropedImagePath, newImageData);
                             }
                         }
                     }
@@ -95,7 +92,7 @@ namespace MinnanoMeishi
 
 		public static bool CreateBgImage(BackTemplate backTemplateData, double screenMeishiWidth, double screenMeishiHeight)
 		{
-            var result = BaseCreateBgImage(backTemplateData.CardDirection,
+            return BaseCreateBgImage(backTemplateData.CardDirection,
                                            backTemplateData.BackgroundOriginalPictureX,
                                            backTemplateData.BackgroundOriginalPictureY,
                                            backTemplateData.BackgroundOriginalPictureScale,
@@ -103,13 +100,11 @@ namespace MinnanoMeishi
                                            Constants.BackBgImgPath,
                                            screenMeishiWidth,
                                            screenMeishiHeight);
-
-            return result;
 		}
 
 		public static bool CreateBgImage(FrontTemplate frontTemplateData, double screenMeishiWidth, double screenMeishiHeight)
 		{
-            var result = BaseCreateBgImage(frontTemplateData.CardDirection,
+            return BaseCreateBgImage(frontTemplateData.CardDirection,
                                            frontTemplateData.BackgroundOriginalPictureX,
                                            frontTemplateData.BackgroundOriginalPictureY,
                                            frontTemplateData.BackgroundOriginalPictureScale,
@@ -117,8 +112,6 @@ namespace MinnanoMeishi
                                            Constants.FrontBgImgPath,
                                            screenMeishiWidth,
                                            screenMeishiHeight);
-
-			return result;
 		}
 
         /// <summary>
@@ -176,12 +169,12 @@ namespace MinnanoMeishi
                             // Same fit ratio used to size frameRec, so the scaled path fills the
                             // hole bitmap; the offsets centre the tight bounds and cancel the
                             // path's own left and top origin.
-                            var hiscale = (float)ExMath.GetAspectFitRatio(meishiWidth, meishiHeight, path.Bounds.Width, path.Bounds.Height);
-                            var hiscaleWidth = (holeBitmapWidth - pathBounds.Width * hiscale) / 2 - pathBounds.Left * hiscale;
-                            var hiscaleHeight = (holeBitmapHeight - pathBounds.Height * hiscale) / 2 - pathBounds.Top * hiscale;
+                            var pathScale = (float)ExMath.GetAspectFitRatio(meishiWidth, meishiHeight, path.Bounds.Width, path.Bounds.Height);
+                            var pathOffsetX = (holeBitmapWidth - pathBounds.Width * pathScale) / 2 - pathBounds.Left * pathScale;
+                            var pathOffsetY = (holeBitmapHeight - pathBounds.Height * pathScale) / 2 - pathBounds.Top * pathScale;
 
                             var matrix = SKMatrix.MakeIdentity();
-                            matrix.SetScaleTranslate(hiscale, hiscale, hiscaleWidth, hiscaleHeight);
+                            matrix.SetScaleTranslate(pathScale, pathScale, pathOffsetX, pathOffsetY);
                             path.Transform(matrix);
 
                             // Any opaque colour works here; the path only serves as an alpha mask
@@ -192,9 +185,9 @@ namespace MinnanoMeishi
 
                             // カードpathに対して画像をエイスペクト比を保って狭い方をカードpathをフィットさせビットマップ作る
                             // あとでpathと重ねて描くので上から被る部分は消えて無なる（切られる）
-                            var newSize = ExMath.GetAspectFillRatio(meishiWidth, meishiHeight, imageWidth, imageHeight);
-                            var aspectWidth = imageWidth * newSize;
-                            var aspectHeight = imageHeight * newSize;
+                            var fillRatio = ExMath.GetAspectFillRatio(meishiWidth, meishiHeight, imageWidth, imageHeight);
+                            var aspectWidth = imageWidth * fillRatio;
+                            var aspectHeight = imageHeight * fillRatio;
 
                             using (var sourceBitmap = new SKBitmap((int)aspectWidth, (int)aspectHeight))
                             {
@@ -206,8 +199,8 @@ namespace MinnanoMeishi
 
                                         // Converts on-screen offsets to this bitmap's pixels:
                                         // displayScale relates the screen to the image size,
-                                        // newSize relates the image size to the bitmap.
-                                        var magnification = displayScale / newSize;
+                                        // fillRatio relates the image size to the bitmap.
+                                        var magnification = displayScale / fillRatio;
 
                                         // 画 像の位置をだして移動
                                         imageCanvas.Translate((float)(imageX / magnification), (float)(imageY / magnification));
@@ -218,12 +211,12 @@ namespace MinnanoMeishi
                                         // ビットマップを描画
                                         var list = new List<string>();
                                         list.Add(imageUrl);
-                                        using (var bitmap2 = GetRotatedBitmap(list))
+                                        using (var rotatedBitmap = GetRotatedBitmap(list))
                                         {
                                             imagePaint.FilterQuality = SKFilterQuality.High;
 
-                                            var rect2 = GetAspectFillSKRectangle(new Rectangle(0, 0, aspectWidth, aspectHeight), new Rectangle(0, 0, bitmap2.Width, bitmap2.Height));
-                                            imageCanvas.DrawBitmap(bitmap2, rect2, imagePaint);
+                                            var fillRect = GetAspectFillSKRectangle(new Rectangle(0, 0, aspectWidth, aspectHeight), new Rectangle(0, 0, rotatedBitmap.Width, rotatedBitmap.Height));
+                                            imageCanvas.DrawBitmap(rotatedBitmap, fillRect, imagePaint);
                                         }
 
                                         // 画像を合成
@@ -415,9 +408,7 @@ namespace MinnanoMeishi
                 using (var codec = SKCodec.Create(managedStream))
                 {
                     // A file that is not an image has no codec and no origin.
-                    var origin = codec?.EncodedOrigin ?? SKEncodedOrigin.Default;
-
-                    return origin;
+                    return codec?.EncodedOrigin ?? SKEncodedOrigin.Default;
                 }
             }
         }
@@ -556,14 +547,14 @@ namespace MinnanoMeishi
                         if (orientation == (int)AppConst.DirectionCard.Horizontal)
                         {
                             // Effective dpi from pixel width across the long bleed edge in
-                            // centimetres (size divided by 10), assuming mmInch converts
+                            // centimetres (size divided by 10), assuming cmPerInch converts
                             // centimetres to inches. Only images at 600 dpi or more are resampled;
                             // smaller ones keep the file as saved.
-                            resoDpi = (double)sourceBitmap.Width * MeishiSizeManager.mmInch / (MeishiSizeManager.MeishiLongSideBleedBaseSize / 10d);
+                            resoDpi = (double)sourceBitmap.Width * MeishiSizeManager.cmPerInch / (MeishiSizeManager.MeishiLongSideBleedBaseSize / 10d);
                         }
                         else
                         {
-                            resoDpi = (double)sourceBitmap.Width * MeishiSizeManager.mmInch / (MeishiSizeManager.MeishiShortSideBleedBaseSize / 10d);
+                            resoDpi = (double)sourceBitmap.Width * MeishiSizeManager.cmPerInch / (MeishiSizeManager.MeishiShortSideBleedBaseSize / 10d);
                         }
 
                         if (resoDpi < 600)
@@ -588,9 +579,7 @@ namespace MinnanoMeishi
                         {
                             var newImageData = data.ToArray();
 
-                            string saveImagePath = path;
-
-                            var result = FileManager.SaveFile(saveImagePath, newImageData);
+                            FileManager.SaveFile(path, newImageData);
                         }
                     }
                 }
@@ -608,8 +597,8 @@ namespace MinnanoMeishi
             {
                 // Dpi per axis over the given paper size in centimetres; the image is rescaled
                 // only if the larger of the two reaches 600.
-                double targetX = sourceBitmap.Width * MeishiSizeManager.mmInch / paperWidth;
-                double targetY = sourceBitmap.Height * MeishiSizeManager.mmInch / paperHeight;
+                double targetX = sourceBitmap.Width * MeishiSizeManager.cmPerInch / paperWidth;
+                double targetY = sourceBitmap.Height * MeishiSizeManager.cmPerInch / paperHeight;
 
                 if (Math.Max(targetX, targetY) < 600)
                 {
@@ -622,10 +611,10 @@ namespace MinnanoMeishi
 
                 // The shorter paper side is set to 400 dpi and the other side follows the image's
                 // own aspect ratio, so the result is not stretched to the paper shape. For example
-                // a 5.5 cm side with mmInch 2.54 gives round(5.5*400/2.54) = 866 pixels.
+                // a 5.5 cm side with cmPerInch 2.54 gives round(5.5*400/2.54) = 866 pixels.
                 if (paperWidth < paperHeight)
                 {
-                    newOrgWidth = Math.Round((paperWidth * 400) / MeishiSizeManager.mmInch);
+                    newOrgWidth = Math.Round((paperWidth * 400) / MeishiSizeManager.cmPerInch);
                     var targetAspectRate = (double)sourceBitmap.Height / (double)sourceBitmap.Width;
 
                     newOrgHeight = newOrgWidth * targetAspectRate;
@@ -633,7 +622,7 @@ namespace MinnanoMeishi
                 else
                 {
                     // 外側
-                    newOrgHeight = Math.Round((paperHeight * 400) / MeishiSizeManager.mmInch);
+                    newOrgHeight = Math.Round((paperHeight * 400) / MeishiSizeManager.cmPerInch);
 
                     var targetAspectRate = (double)sourceBitmap.Width / (double)sourceBitmap.Height;
 
@@ -658,9 +647,7 @@ namespace MinnanoMeishi
                                 {
                                 var newImageData = data.ToArray();
 
-                                    string saveImagePath = path;
-
-                                var result = FileManager.SaveFile(saveImagePath, newImageData);
+                                FileManager.SaveFile(path, newImageData);
 
 
                                 }

@@ -367,8 +367,7 @@ namespace MinnanoMeishi
             var width = BgPicture.WidthRequest * newScale;
             var height = BgPicture.HeightRequest * newScale;
 
-            var position = CheckBgImagePosition(xDot, yDot, width, height, true);
-            return position;
+            return CheckBgImagePosition(xDot, yDot, width, height, true);
         }
 
         public void OnPinchUpdated(object sender, PinchGestureUpdatedEventArgs e)
