@@ -119,9 +119,8 @@ namespace MinnanoMeishi
         /// </summary>
         public static Dictionary<string, string> ToDictionary(object data)
         {
-            string json_rdata = JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None);
-            Dictionary<string, string> postData = JsonConvert.DeserializeObject<Dictionary<string, string>>(json_rdata);
-            return postData;
+            string json = JsonConvert.SerializeObject(data, Newtonsoft.Json.Formatting.None);
+            return JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
         }
 
         public const int DefaultTimeoutSecond = 30;
@@ -147,8 +146,7 @@ namespace MinnanoMeishi
             {
                 client.Timeout = TimeSpan.FromSeconds(DefaultTimeoutSecond);
                 HttpResponseMessage response = await client.GetAsync(apiUrl);
-                string str = await response.Content.ReadAsStringAsync();
-                return str;
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception)
             {
@@ -225,8 +223,7 @@ namespace MinnanoMeishi
                     if (!response.IsSuccessStatusCode)
                     {
                         await Application.Current.MainPage.DisplayAlert("通信エラー", "通信に失敗しました", "閉じる");
-                        string errorJson = "{\"status\":" + APIStatus.HttpConnectError + ", \"message\":\"" + response.StatusCode + "\", \"data\":{ }}";
-                        return errorJson;
+                        return "{\"status\":" + APIStatus.HttpConnectError + ", \"message\":\"" + response.StatusCode + "\", \"data\":{ }}";
                     }
 
                     responseStr = await response.Content.ReadAsStringAsync();
@@ -296,15 +293,13 @@ namespace MinnanoMeishi
                 // Reached only after every attempt ended in Retry, FatalError-retry or an unlisted
                 // status.
                 await Application.Current.MainPage.DisplayAlert("エラー", "通信に失敗しました", "閉じる");
-                string retryErrJson = "{\"status\":" + APIStatus.RetryFalse + ", \"message\":\"リトライ失敗\", \"data\":{ }}";
-                return retryErrJson;
+                return "{\"status\":" + APIStatus.RetryFalse + ", \"message\":\"リトライ失敗\", \"data\":{ }}";
             }
             catch (Exception e)
             {
                 // Quotes and colons are replaced with spaces so the message cannot break the JSON
                 // built around it. Other special characters are not handled.
-                string errorJson = "{\"status\":" + APIStatus.Exception + ", \"message\":\"" + e.Message.Replace("\"", " ").Replace(":", " ") + "\", \"data\":{ }}";
-                return errorJson;
+                return "{\"status\":" + APIStatus.Exception + ", \"message\":\"" + e.Message.Replace("\"", " ").Replace(":", " ") + "\", \"data\":{ }}";
             }
         }
 

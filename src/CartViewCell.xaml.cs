@@ -42,7 +42,7 @@ namespace MinnanoMeishi
                         if (!DeviceInfoManager.Instance.MeishiSizeAlertChecked)
                         {
                             MeishiSizeCheckAlertView alertView = new MeishiSizeCheckAlertView();
-                            await DependencyService.Get<IModalViewService>().Show((View)alertView);
+                            await DependencyService.Get<IModalViewService>().Show(alertView);
                             // The picker is disabled while the notice is shown and enabled again
                             // after OK, just before it is refocused.
                             SizePicker.IsEnabled = false;
@@ -74,7 +74,7 @@ namespace MinnanoMeishi
                     if (!DeviceInfoManager.Instance.MeishiSizeAlertChecked)
                     {
                         MeishiSizeCheckAlertView alertView = new MeishiSizeCheckAlertView();
-                        await DependencyService.Get<IModalViewService>().Show((View)alertView);
+                        await DependencyService.Get<IModalViewService>().Show(alertView);
                         alertView.ButtonOK.Clicked += async (_sender, _arg) =>
                         {
                             if (alertView.IsChecked)

@@ -40,8 +40,7 @@ namespace MinnanoMeishi
             // Always returns an empty string.
             get
             {
-                string emptyimagepath = "";
-                return emptyimagepath;
+                return "";
             }
         }
 

@@ -16,8 +16,7 @@ namespace MinnanoMeishi
         public static string GetContentsPath(AppDataFolders key)
         {
             // Throws NullReferenceException if no IDataPathService is registered.
-            string retPath = DependencyService.Get<IDataPathService>().GetFullPath(key);
-            return retPath;
+            return DependencyService.Get<IDataPathService>().GetFullPath(key);
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace MinnanoMeishi
 
 			// Off Android the script is wrapped so its result returns as JSON text, and an
 			// exception yields the text null.
-			if (Device.RuntimePlatform != "Android")
+			if (Device.RuntimePlatform != Device.Android)
 			{
 				script = EscapeJsString(script);
 				script = "try{JSON.stringify(eval('" + script + "'))}catch(e){'null'};";

@@ -67,7 +67,7 @@ namespace MinnanoMeishi
                 // Cancellation is checked only after the database files are gathered, and not
                 // between the file uploads that follow.
                 SQLiteManager.Instance.GetSqliteFileName();
-                var errorImageList = SQLiteManager.Instance.GetSqliteFiles();
+                var dbFiles = SQLiteManager.Instance.GetSqliteFiles();
                 if (tokenSource.IsCancellationRequested)
                 {
                     DataSendBtnVisible = true;
@@ -75,13 +75,11 @@ namespace MinnanoMeishi
                 }
 
                 bool isError = false;
-                foreach (var item in errorImageList)
+                foreach (var item in dbFiles)
                 {
                     // Every database file is posted even after one fails; a single failure flag is
                     // checked once the loop ends.
-                    var res = APIManager.PostFile(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.ErrorFileUpload), item.Value, item.Key, postData, "file");
-
-                    var resposeText = await res;
+                    var resposeText = await APIManager.PostFile(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.ErrorFileUpload), item.Value, item.Key, postData, "file");
                     // A Status other than 0 in the reply counts as a failure.
                     var resJson = JsonConvert.DeserializeObject<ResponseBase>(resposeText);
                     if (resJson.Status != APIManager.APIStatus.Succeeded)
@@ -106,7 +104,7 @@ namespace MinnanoMeishi
 
                 // Example: with 7 cards each card adds 0.1. With no cards this divides by zero and
                 // gives Infinity, but the loop body never runs, so the value is unused.
-                double addp = 0.7 / cardList.Count();
+                double progressPerCard = 0.7 / cardList.Count();
                 var cardBaseManager = new CardBaseManager();
                 var templateItemManager = new EditTemplateItemManager();
                 foreach (var card in cardList)
@@ -197,7 +195,7 @@ namespace MinnanoMeishi
                     }
                     // Progress moves only after all of a card's bases are sent, so it climbs one
                     // card at a time.
-                    Progress += addp;
+                    Progress += progressPerCard;
                 }
 
                 // Success is shown and the page is closed on the UI thread, because this code runs
@@ -251,9 +249,7 @@ namespace MinnanoMeishi
             }
 
             // Posts to the same endpoint as the database files, using the form field "file".
-            var res = APIManager.PostFile(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.ErrorFileUpload), imgData, fileName, postData, "file");
-
-            var resposeText = await res;
+            var resposeText = await APIManager.PostFile(APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.ErrorFileUpload), imgData, fileName, postData, "file");
             var resJson = JsonConvert.DeserializeObject<ResponseBase>(resposeText);
             if (resJson.Status != APIManager.APIStatus.Succeeded)
             {

@@ -366,8 +366,7 @@ namespace MinnanoMeishi
             {
                 lock (Locker)
                 {
-                    UserData item = Connection.Table<UserData>().FirstOrDefault();
-                    return item;
+                    return Connection.Table<UserData>().FirstOrDefault();
                 }
             }
 

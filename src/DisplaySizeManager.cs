@@ -26,8 +26,7 @@ namespace MinnanoMeishi
             get
             {
                 // The smaller of the two factors is used so a scaled layout fits on both axes.
-                var scale = Math.Min(WidthScale, HeightScale);
-                return scale;
+                return Math.Min(WidthScale, HeightScale);
             }
         }
 
@@ -36,8 +35,7 @@ namespace MinnanoMeishi
         {
             get
             {
-                var scl = displayWidth / baseWidth;
-                return scl;
+                return displayWidth / baseWidth;
             }
         }
 
@@ -48,8 +46,7 @@ namespace MinnanoMeishi
             {
                 // Height excludes the status and navigation bars. Until the display values are
                 // set, this and WidthScale are 0.
-                var scl = (displayHeight - statusBarHeight - navigationBarHeight) / (baseHeight);
-                return scl;
+                return (displayHeight - statusBarHeight - navigationBarHeight) / (baseHeight);
             }
         }
 
@@ -57,8 +54,7 @@ namespace MinnanoMeishi
         {
             get
             {
-                var H = displayHeight - statusBarHeight - navigationBarHeight;
-                return H;
+                return displayHeight - statusBarHeight - navigationBarHeight;
             }
         }
     }

@@ -28,8 +28,7 @@ namespace MinnanoMeishi
 
             using var encryptor = aes.CreateEncryptor();
             var encryptedData = encryptor.TransformFinalBlock(bytesData, 0, length);
-            var base64 = Convert.ToBase64String(encryptedData);
-            return base64;
+            return Convert.ToBase64String(encryptedData);
         }
 
         public static string Decrypt(string encryptValue)
@@ -43,14 +42,12 @@ namespace MinnanoMeishi
             {
                 using AesManaged aes = GetAesManaged();
 
-                var base64 = Convert.FromBase64String(encryptValue);
-                var length = base64.Length;
+                var encryptedBytes = Convert.FromBase64String(encryptValue);
+                var length = encryptedBytes.Length;
 
                 using var decryptor = aes.CreateDecryptor();
-                var bytesData = decryptor.TransformFinalBlock(base64, 0, length);
-                var decryptData = Encoding.UTF8.GetString(bytesData);
-
-                return decryptData;
+                var bytesData = decryptor.TransformFinalBlock(encryptedBytes, 0, length);
+                return Encoding.UTF8.GetString(bytesData);
             }
             catch (Exception)
             {

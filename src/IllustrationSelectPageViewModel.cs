@@ -33,16 +33,16 @@ namespace MinnanoMeishi
 				direction = (int)AppConst.DirectionCard.Vertical;
             }
 
-			// Any type other than 1 or 2 leaves the API name empty and the list is never filled.
-			string apiName = "";
+			// Any type other than 1 or 2 leaves the API URL empty and the list is never filled.
+			string apiUrl = "";
 
 			if (type == 1)
             {
-				apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetBaseDesign);
+				apiUrl = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetBaseDesign);
 			}
 			else if (type == 2)
             {
-				apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetFrameDesign);
+				apiUrl = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetFrameDesign);
 			}
 
 			ItemsSource = new ObservableCollection<ListItem>();
@@ -52,9 +52,7 @@ namespace MinnanoMeishi
 			// ItemsSource is bound to the view.
 			Task.Run(async () => {
 
-				var reqdate = new ReqUdid();
-
-				var result = await APIManager.Post(apiName, reqdate);
+				var result = await APIManager.Post(apiUrl, new ReqUdid());
 				var responce = JsonConvert.DeserializeObject<RespGetDesignList>(result);
 
 				// Only status 0 fills the grid; any other status leaves it empty without a
@@ -65,26 +63,26 @@ namespace MinnanoMeishi
 
 					if (type == 1)
 					{
-						apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetBaseDesign);
+						apiUrl = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetBaseDesign);
 						designList = responce.Data.BaseDesignList;
 					}
 					else if (type == 2)
 					{
-						apiName = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetFrameDesign);
+						apiUrl = APIManager.GetNorvivelAPI(APIManager.NorvivelAPIName.GetFrameDesign);
 						designList = responce.Data.BaseFrameList;
 					}
 
 					// With a type other than 1 or 2, designList stays null here and the foreach
 					// throws.
 					Device.BeginInvokeOnMainThread(async () => {
-						foreach (var list in designList)
+						foreach (var design in designList)
 						{
-							if (list.Direction == direction)
+							if (design.Direction == direction)
 							{
 								var item = new ListItem()
 								{
-									Image = list.File,
-									Id = list.Id,
+									Image = design.File,
+									Id = design.Id,
 								};
 
 								if (cardOrientation == CardOrientation.Horizontal)

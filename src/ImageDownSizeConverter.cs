@@ -54,13 +54,11 @@ namespace MinnanoMeishi
         public ImageSource ConvertSizeInformation(string file)
         {
             // The default limit is 1048576, which is 1024 × 1024.
-            ImageSource image = DependencyService.Get<IImageService>().DownSizeImage(file, 1048576d);
-            return image;
+            return DependencyService.Get<IImageService>().DownSizeImage(file, 1048576d);
         }
         public ImageSource ConvertSizeInformationQuarityCustom(string file, double size)
         {
-            ImageSource image = DependencyService.Get<IImageService>().DownSizeImage(file, size);
-            return image;
+            return DependencyService.Get<IImageService>().DownSizeImage(file, size);
         }
     }
 }

@@ -103,11 +103,6 @@ namespace MinnanoMeishi
 		{
             if (e.Status == GestureStatus.Started)
             {
-				double tmpx = Board.X;
-				double tmpy = Board.Y;
-				double tmpw = Board.Width;
-				double tmph = Board.Height;
-
 				startScale = Content.Scale;
 				Content.AnchorX = 0;
 				Content.AnchorY = 0;
@@ -128,19 +123,19 @@ namespace MinnanoMeishi
 				// converted into the same 0 to 1 range.
 				double relativeOriginX = renderX / Width;
 
-				double AdjustRatio = Width / (Content.Width * startScale);
-				double RelativeCenterAdjust = (e.ScaleOrigin.X - relativeOriginX) * AdjustRatio;
+				double AdjustRatioX = Width / (Content.Width * startScale);
+				double RelativeCenterAdjustX = (e.ScaleOrigin.X - relativeOriginX) * AdjustRatioX;
 
 				double renderY = Content.Y + yOffset;
 				double relativeOriginY = renderY / Height;
 
-				double AdjustRatiof = Height / (Content.Height * startScale);
-				double RelativeCenterAdjustf = (e.ScaleOrigin.Y - relativeOriginY) * AdjustRatiof;
+				double AdjustRatioY = Height / (Content.Height * startScale);
+				double RelativeCenterAdjustY = (e.ScaleOrigin.Y - relativeOriginY) * AdjustRatioY;
 
 				// Shifts the content by the zoom growth times the pinch point's distance from the
 				// content origin, keeping that point under the fingers.
-				double TargetTransX = xOffset - RelativeCenterAdjust * Content.Width * (currentScale - startScale);
-				double TargetTransY = yOffset - RelativeCenterAdjustf * Content.Height * (currentScale - startScale);
+				double TargetTransX = xOffset - RelativeCenterAdjustX * Content.Width * (currentScale - startScale);
+				double TargetTransY = yOffset - RelativeCenterAdjustY * Content.Height * (currentScale - startScale);
 	
 
 				Content.TranslationX = TargetTransX;
@@ -216,21 +211,21 @@ namespace MinnanoMeishi
 						var ContentHeight = this.Content.Height * this.Content.Scale;
 
 						// contentの横幅分を引くことで、近づき過ぎないように制限を掛ける
-						var extentX = (DisplaySizeManager.displayWidth * this.Content.Scale - DisplaySizeManager.displayWidth / 2) * -1;
-						var extentWidth = DisplaySizeManager.displayWidth * this.Content.Scale + DisplaySizeManager.displayWidth / 2 - ContentWidth;
-						if (TX < extentX)
-							TX = extentX;
+						var minTranslationX = (DisplaySizeManager.displayWidth * this.Content.Scale - DisplaySizeManager.displayWidth / 2) * -1;
+						var maxTranslationX = DisplaySizeManager.displayWidth * this.Content.Scale + DisplaySizeManager.displayWidth / 2 - ContentWidth;
+						if (TX < minTranslationX)
+							TX = minTranslationX;
 
-						if (TX > extentWidth)
-							TX = extentWidth;
+						if (TX > maxTranslationX)
+							TX = maxTranslationX;
 
-						var extentY = (DisplaySizeManager.displayHeight * this.Content.Scale - DisplaySizeManager.displayHeight / 2) * -1;
-						var extentHeight = DisplaySizeManager.displayHeight * this.Content.Scale + DisplaySizeManager.displayHeight / 2 - ContentHeight;
-						if (TY < extentY)
-							TY = extentY;
+						var minTranslationY = (DisplaySizeManager.displayHeight * this.Content.Scale - DisplaySizeManager.displayHeight / 2) * -1;
+						var maxTranslationY = DisplaySizeManager.displayHeight * this.Content.Scale + DisplaySizeManager.displayHeight / 2 - ContentHeight;
+						if (TY < minTranslationY)
+							TY = minTranslationY;
 
-						if (TY > extentHeight)
-							TY = extentHeight;
+						if (TY > maxTranslationY)
+							TY = maxTranslationY;
 
 
 						this.Content.TranslationX = TX;

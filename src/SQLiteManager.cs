@@ -84,9 +84,7 @@ namespace MinnanoMeishi
         {
             // データベースファイルのパス
             var folder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal); // Documents folder
-            var file = System.IO.Path.Combine(folder, sqliteFilename);
-
-            return file;
+            return System.IO.Path.Combine(folder, sqliteFilename);
         }
 
         private Dictionary<string, string> GetSqliteFilePaths()

@@ -54,7 +54,7 @@ namespace MinnanoMeishi
 			if(uri.Query.Contains("action=input_customer"))
 			{
 				//Google認証等でユーザーの情報を上書きしているため、ここで再度上書きする
-				var task = Task.Run(async () =>
+				Task.Run(async () =>
 				{
 					// Waits 500 ms off the UI thread. The script then runs on the main thread.
 					await Task.Delay(500);
@@ -65,7 +65,7 @@ namespace MinnanoMeishi
 						{
 							// Android runs the script as given. iOS goes through
 							// CustomEvaluateJavaScriptAsync, which wraps it in eval.
-							var ret = await contol.EvaluateJavaScriptAsync($"GetUserData({ToJsStringExpression(DeviceInfoManager.Instance.UserDataJson)})"); ;
+							await contol.EvaluateJavaScriptAsync($"GetUserData({ToJsStringExpression(DeviceInfoManager.Instance.UserDataJson)})");
 						});
 
 					}
@@ -73,7 +73,7 @@ namespace MinnanoMeishi
 					{
 						Device.BeginInvokeOnMainThread(async () =>
 						{
-							var ret = await contol.CustomEvaluateJavaScriptAsync($"GetUserData({ToJsStringExpression(DeviceInfoManager.Instance.UserDataJson)})");
+							await contol.CustomEvaluateJavaScriptAsync($"GetUserData({ToJsStringExpression(DeviceInfoManager.Instance.UserDataJson)})");
 						});
 					}
 				});
@@ -82,7 +82,7 @@ namespace MinnanoMeishi
 			else
 			if(uri.Query.Contains("action=input_shipping"))
 			{
-				var task = Task.Run(async () =>
+				Task.Run(async () =>
 				{
 					await Task.Delay(500);
 
@@ -150,7 +150,7 @@ namespace MinnanoMeishi
 				// OnNavigating.
 				if (Device.RuntimePlatform == Device.iOS)
 				{
-					var task = Task.Run(async () =>
+					Task.Run(async () =>
 					{
 						await Task.Delay(500);
 

@@ -120,9 +120,8 @@ namespace MinnanoMeishi
 
         private void UpdateOrientation()
         {
-			var orientation = displaingItem.Orientation;
             // Orientation 2 swaps the sides to show a portrait card.
-            if (orientation == 2)
+            if (displaingItem.Orientation == (int)AppConst.DirectionCard.Vertical)
             {
 				Card.WidthRequest = baseShortSideSize * DisplaySizeManager.WidthScale;
 				Card.HeightRequest = baseLongSideSize * DisplaySizeManager.WidthScale;

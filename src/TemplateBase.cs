@@ -59,7 +59,7 @@ namespace MinnanoMeishi
             // DisplaySizeManager.WidthScale, so 311 * 1.5 gives 466.5.
             get
             {
-                if (CardDirection == 1) //横
+                if (CardDirection == (int)AppConst.DirectionCard.Horizontal) //横
                 {
                     return 311d * DisplaySizeManager.WidthScale;
                 }
@@ -77,7 +77,7 @@ namespace MinnanoMeishi
             // take the same display area.
             get
             {
-                if (CardDirection == 1) //横
+                if (CardDirection == (int)AppConst.DirectionCard.Horizontal) //横
                 {
                     return 188.24 * DisplaySizeManager.WidthScale;
                 }
@@ -95,7 +95,7 @@ namespace MinnanoMeishi
             // inside the collection view.
             get
             {
-                if (CardDirection == 1) //横
+                if (CardDirection == (int)AppConst.DirectionCard.Horizontal) //横
                 {
                     return 188.24 * DisplaySizeManager.WidthScale + 16; //少し長めにしないと端がカットされるため余白分追加
                 }

@@ -24,13 +24,12 @@ namespace MinnanoMeishi
 				// HTML entity.
 				order = order.Replace("'", "&#039;");
 				// On load the page posts the order to url as the field Order.
-				var webSource = new HtmlWebViewSource()
+				this.WebSource = new HtmlWebViewSource()
 				{
 					Html = "<html><head><meta charset='utf-8'></head><body><p><font size='7'>ただいま接続中です</font></p><form action='"
 					 + url + "' method='POST' id='form'><input type='hidden' name='Order' value='"
 					 + order + "'></form><script type='text/javascript' language='javascript'>document.getElementById('form').submit();</script></body></html>"
 				};
-				this.WebSource = webSource;
 				return;
 			}
 			else

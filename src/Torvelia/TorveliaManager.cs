@@ -121,8 +121,7 @@ namespace Torvelia
             torveliaInfo.BasicInfo.UserId = MinnanoMeishi.DeviceInfoManager.Instance.Udid;
             torveliaInfo.BasicInfo.DeviceToken = MinnanoMeishi.DeviceInfoManager.Instance.Token;
             string json = SerializeObject(torveliaInfo);
-            string message = String.Format("{0}startChat('{1}');", javaScriptPrefix, json);
-            return message;
+            return String.Format("{0}startChat('{1}');", javaScriptPrefix, json);
         }
 
         private const int DEFAULT_TIME_OUT_SECOND = 20;
@@ -143,14 +142,14 @@ namespace Torvelia
                     string body = SerializeObject(parameter);
                     var content = new StringContent(body, Encoding.UTF8, "application/json");
 
-                    var posttask = await client.PostAsync(url, content);
-                    if (posttask.IsSuccessStatusCode)
+                    var response = await client.PostAsync(url, content);
+                    if (response.IsSuccessStatusCode)
                     {
-                        var json = await posttask.Content.ReadAsStringAsync();
+                        var json = await response.Content.ReadAsStringAsync();
                         var result = JsonConvert.DeserializeObject<T>(json);
                         // The body carries no HTTP status, so the status is copied in from the
                         // response.
-                        result.HttpStatus = posttask.StatusCode;
+                        result.HttpStatus = response.StatusCode;
                         return result;
                     }
                     else
@@ -158,7 +157,7 @@ namespace Torvelia
                         // On a non-success status only HttpStatus is set; Status stays 0, equal to
                         // Succeeded, so callers must check HttpStatus as well.
                         var errorResult = new T();
-                        errorResult.HttpStatus = posttask.StatusCode;
+                        errorResult.HttpStatus = response.StatusCode;
                         return errorResult;
                     }
 
@@ -188,7 +187,7 @@ namespace Torvelia
             {
                 // Both checks are needed: a failed HTTP status still leaves Status at 0, so Status
                 // alone would read as success.
-                if (result.HttpStatus == System.Net.HttpStatusCode.OK && result?.Status == (int)TorveliaManager.Status.Succeeded)
+                if (result.HttpStatus == System.Net.HttpStatusCode.OK && result?.Status == TorveliaManager.Status.Succeeded)
                 {
                     // An empty token is never recorded as sent, so a later call with a real token
                     // is still needed to set the flag.
