@@ -72,7 +72,7 @@ namespace MinnanoMeishi
 
             // A negative corner radius is replaced with 5. The value is in dp and is converted to
             // pixels below.
-            float cornerRadius = Element.CornerRadius < 0 ? 5 : (float)Element.CornerRadius;
+            float cornerRadius = Element.CornerRadius < 0 ? 5 : Element.CornerRadius;
 
             Paint paint = new Paint { AntiAlias = true };
 

@@ -37,8 +37,8 @@ namespace MinnanoMeishi.Droid
             //枠線 (幅、色、線の実線の長さ、線の間隔)
             gradients.SetStroke((int)wt,
                                 element.BorderColor.ToAndroid(),
-                                float.Parse("18"),
-                                float.Parse("8"));
+                                18f,
+                                8f);
 
             //背景と枠線を描画
             ViewGroup.SetBackground(gradients);

@@ -92,8 +92,7 @@ namespace MinnanoMeishi.Droid
         public string GetPackageName()
         {
             var context = Android.App.Application.Context;
-            var appName = context.PackageManager.GetPackageInfo(context.PackageName, 0).PackageName;
-            return appName;
+            return context.PackageManager.GetPackageInfo(context.PackageName, 0).PackageName;
         }
 
         public string GetVersionName()

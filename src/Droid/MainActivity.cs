@@ -105,10 +105,10 @@ namespace MinnanoMeishi.Droid
             #endregion
 
             //プッシュ通知起動時のプッシュ種類を取得
-            var pushTypeStr = Intent.GetIntExtra("pushType", 0);
+            var pushTypeValue = Intent.GetIntExtra("pushType", (int)PushNotificationManager.PushType.None);
             // A launch not started from a push gives 0. Enum.Parse accepts any number, even one
             // with no named member.
-            var pushType = (PushNotificationManager.PushType)Enum.Parse(typeof(PushNotificationManager.PushType), pushTypeStr.ToString());
+            var pushType = (PushNotificationManager.PushType)Enum.Parse(typeof(PushNotificationManager.PushType), pushTypeValue.ToString());
 
             mainActivity = this;
 
@@ -229,8 +229,6 @@ namespace MinnanoMeishi.Droid
             // 連絡先選択画面から復帰
             if (requestCode == PICK_CONTACT && resultCode == Result.Ok && (null != data))
             {
-                var uri = data.Data;
-
                 ContactsEventArgs args = new ContactsEventArgs(data.Data);
                 // ContactPickerEvent内にあるハンドラを呼び出してイベントを発火する
                 ContactPickerEvent(args);

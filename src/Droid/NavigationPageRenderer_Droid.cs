@@ -67,7 +67,7 @@ namespace MinnanoMeishi.Droid
                 UpdateRightItem();
             }
 
-            if (e.PropertyName == "CurrentPage")
+            if (e.PropertyName == NavigationPage.CurrentPageProperty.PropertyName)
             {
                 SetNavigation();
             }
@@ -121,8 +121,8 @@ namespace MinnanoMeishi.Droid
         {
             // Reads the base renderer's private "_toolbar" field by reflection. If that field is
             // not found, toolbar ends up null.
-            var _toolbarTypeInfo = typeof(Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer).GetField("_toolbar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            toolbar = (Toolbar)_toolbarTypeInfo?.GetValue(this);
+            var toolbarField = typeof(Xamarin.Forms.Platform.Android.AppCompat.NavigationPageRenderer).GetField("_toolbar", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            toolbar = (Toolbar)toolbarField?.GetValue(this);
 
             // Stored once, in dp: a 168 px toolbar at density 3 gives 56. An unmeasured toolbar
             // reports 0, so it is retried on the next call.
@@ -239,14 +239,14 @@ namespace MinnanoMeishi.Droid
             // the base renderer having already filled the menu.
             if (page != null && page.ToolbarItems.Any() && !string.IsNullOrEmpty(page.ToolbarItems.First().Text) && toolbar != null)
             {
-                Android.Widget.Button menuItem = new Android.Widget.Button(_context);
-                menuItem.SetBackgroundColor(Android.Graphics.Color.Transparent);
-                menuItem.SetText(page.ToolbarItems.First().Text, TextView.BufferType.Normal);
-                menuItem.SetTextColor(page.ToolbarItemTextColor.ToAndroid());
-                menuItem.Click -= Btn_Click;
-                menuItem.Click += Btn_Click;
+                Android.Widget.Button rightButton = new Android.Widget.Button(_context);
+                rightButton.SetBackgroundColor(Android.Graphics.Color.Transparent);
+                rightButton.SetText(page.ToolbarItems.First().Text, TextView.BufferType.Normal);
+                rightButton.SetTextColor(page.ToolbarItemTextColor.ToAndroid());
+                rightButton.Click -= Btn_Click;
+                rightButton.Click += Btn_Click;
                 // Shows the item as a transparent text button in the page's toolbar text colour.
-                toolbar.Menu.GetItem(0).SetActionView(menuItem);
+                toolbar.Menu.GetItem(0).SetActionView(rightButton);
             }
         }
 
