@@ -178,10 +178,9 @@ namespace StandIn.Host
 
         private static string Match(string text, params string[] buttons)
         {
-            var b = buttons.FirstOrDefault(x => x != null && x == text)
+            return buttons.FirstOrDefault(x => x != null && x == text)
                 ?? buttons.FirstOrDefault(x => x != null && x.Trim() == text.Trim())
                 ?? buttons.FirstOrDefault(x => x != null && string.Equals(x.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
-            return b;
         }
     }
 }

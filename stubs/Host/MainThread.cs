@@ -84,14 +84,6 @@ namespace StandIn.Host
             return true;
         }
 
-        /// <summary>Runs a function on the main thread and returns its value.</summary>
-        public T Invoke<T>(Func<T> func)
-        {
-            T result = default(T);
-            Invoke(() => { result = func(); });
-            return result;
-        }
-
         /// <summary>
         /// Waits until the main thread has been idle, with nothing queued, for settleMs; or, when
         /// a dialog is waiting for the user, until nothing has happened for settleMs even if the

@@ -90,9 +90,6 @@ namespace StandIn.Host
         /// NavigationPage / TabbedPage to the current page.</summary>
         public Page CurrentPage => _tracker.CurrentChain().LastOrDefault();
 
-        /// <summary>Dialogs waiting for an answer, the top one last.</summary>
-        public IReadOnlyList<PendingDialog> Dialogs => _dialogs.Pending;
-
         /// <summary>True once the app asked to quit or the back key left it.</summary>
         public bool QuitRequested { get; private set; }
 
@@ -903,10 +900,10 @@ namespace StandIn.Host
                 _openPicker = null;
                 return null;
             }
-            var alert = _dialogs.Pending.LastOrDefault();
-            if (alert != null && alert.Arguments is PhotoPickRequest)
+            var topDialog = _dialogs.Pending.LastOrDefault();
+            if (topDialog != null && topDialog.Arguments is PhotoPickRequest)
                 return _dialogs.AnswerPhoto(null);
-            if (alert != null)
+            if (topDialog != null)
                 return "the dialog is not dismissed by the back key here: answer it";
             var root = chain.FirstOrDefault();
             if (root == null) return "no page is shown";

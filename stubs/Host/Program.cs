@@ -72,8 +72,7 @@ namespace StandIn.Host
                 line = line.Trim();
                 if (line.Length == 0 || line.StartsWith("#")) continue;
                 Console.WriteLine("> " + line);
-                var output = phone.Do(line);
-                Console.Write(output);
+                Console.Write(phone.Do(line));
                 Console.Out.Flush();
                 if (phone.QuitRequested) break;
             }

@@ -328,12 +328,6 @@ namespace StandIn.Host
 
         public bool Disposed { get; private set; }
 
-        /// <summary>The page as last read (null before the first read).</summary>
-        public WebSnapshot Snapshot => _snapshot;
-
-        /// <summary>Why the page could not be read, if it could not.</summary>
-        public string SnapshotError => _snapshotError;
-
         /// <summary>How long (ms) after a navigation the page still counts as busy, for what the
         /// app does a little after Navigating/Navigated (SchemeBehavior runs its scripts 500 ms
         /// later). Default 1000 (env CARDAPP_WEB_SETTLE_MS).</summary>

@@ -35,7 +35,7 @@ public class NewsData
     public string Text { get; set; }
     public string DateBegin { get; set; }
     public string LinkUrl { get; set; }
-    public DateTime Begin => DateTime.ParseExact(DateBegin, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+    public DateTime Begin => DateTime.ParseExact(DateBegin, Service.DateFormat, CultureInfo.InvariantCulture);
 }
 public class CategoryData { public int ID { get; set; } public string Name { get; set; } public int Priority { get; set; } public bool IsPublic { get; set; } }
 public class DesignData { public int Id { get; set; } public int Direction { get; set; } public string Fill { get; set; } }
@@ -131,7 +131,7 @@ public class Catalogue
     /// <summary>Every id a template, shape or news item names must exist, and every item must lie on its 91x55 / 55x91 card.</summary>
     IEnumerable<string> Check()
     {
-        foreach (var n in News) if (!DateTime.TryParseExact(n.DateBegin, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out _)) yield return $"news {n.TopicId}: DateBegin";
+        foreach (var n in News) if (!DateTime.TryParseExact(n.DateBegin, Service.DateFormat, CultureInfo.InvariantCulture, DateTimeStyles.None, out _)) yield return $"news {n.TopicId}: DateBegin";
         foreach (var s in AllShapes) foreach (var c in s.Colors) if (Color(c) == null) yield return $"shape {s.ShapeId}: colour {c}";
         foreach (var (t, side, name) in AllSides)
         {

@@ -90,7 +90,7 @@ public partial class Service
 
     public void Map(WebApplication app)
     {
-        // ---- device, version, news, price, limit (issue B) ----
+        // ---- device, version, news, price, limit ----
         Api(app, "add_device.php", (ctx, f) =>
         {
             var udid = f["Udid"].ToString();
@@ -230,7 +230,7 @@ public partial class Service
             return Ok(new { ImageCode = code, Expire = expire.ToString(DateFormat, CultureInfo.InvariantCulture) });
         });
 
-        // ---- catalogue (issue D1) ----
+        // ---- catalogue ----
         Api(app, "get_category_data.php", (ctx, f) => Ok(new
         {
             CategoryList = Cat.Cards.Categories.OrderBy(c => c.Priority).Select(c => new { c.ID, c.Name, c.Priority, c.IsPublic }),

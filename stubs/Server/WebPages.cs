@@ -59,7 +59,7 @@ public partial class Service
     static IResult ErrorPage(IEnumerable<string> errors) => Page("エラー",
         "<ul class=\"error\">" + string.Concat(errors.Select(e => $"<li>{H(e)}</li>")) + "</ul><p><a class=\"button\" href=\"close://\">閉じる</a></p>");
 
-    /// <summary>Checks an Order JSON (api.md §3.1): known device, sizes, gloss, 40 cards a set, design/frame/stamp/shape ids, uploaded image codes, the order limit.</summary>
+    /// <summary>Checks an Order JSON: known device, sizes, gloss, 40 cards a set, design/frame/stamp/shape ids, uploaded image codes, the order limit.</summary>
     CheckedOrder Check(string json)
     {
         var errors = new List<string>();

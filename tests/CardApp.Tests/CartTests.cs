@@ -126,7 +126,7 @@ namespace CardApp.Tests
             var phone = TwoSingleSets();
             phone.Do("item CartList 0");
             var screen = phone.Do("tap CenterBtn");
-            var front = new SetManager().GetCartItems().First();
+            var firstSet = new SetManager().GetCartItems().First();
             Assert.Contains("1/1", screen);
             Assert.Contains("FrontThumbnailImage", screen);
             Assert.Contains("BackThumbnailImage", phone.Do("tap BackBtn"));
@@ -136,7 +136,7 @@ namespace CardApp.Tests
             Assert.Contains("[削除]", phone.Do("tap DelBtn"));
             phone.Do("answer 削除");
 
-            Assert.DoesNotContain(new SetManager().GetCartItems(), s => s.ID == front.ID);
+            Assert.DoesNotContain(new SetManager().GetCartItems(), s => s.ID == firstSet.ID);
             Assert.Single(new SetManager().GetCartItems());
         }
     }
