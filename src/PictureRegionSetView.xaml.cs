@@ -211,21 +211,21 @@ namespace MinnanoMeishi
 						var ContentHeight = this.Content.Height * this.Content.Scale;
 
 						// contentの横幅分を引くことで、近づき過ぎないように制限を掛ける
-						var minTranslationX = (DisplaySizeManager.displayWidth * this.Content.Scale - DisplaySizeManager.displayWidth / 2) * -1;
-						var maxTranslationX = DisplaySizeManager.displayWidth * this.Content.Scale + DisplaySizeManager.displayWidth / 2 - ContentWidth;
-						if (TX < minTranslationX)
-							TX = minTranslationX;
+						var leftSideLimit = (DisplaySizeManager.displayWidth * this.Content.Scale - DisplaySizeManager.displayWidth / 2) * -1;
+						var rightSideLimit = DisplaySizeManager.displayWidth * this.Content.Scale + DisplaySizeManager.displayWidth / 2 - ContentWidth;
+						if (TX < leftSideLimit)
+							TX = leftSideLimit;
 
-						if (TX > maxTranslationX)
-							TX = maxTranslationX;
+						if (TX > rightSideLimit)
+							TX = rightSideLimit;
 
-						var minTranslationY = (DisplaySizeManager.displayHeight * this.Content.Scale - DisplaySizeManager.displayHeight / 2) * -1;
-						var maxTranslationY = DisplaySizeManager.displayHeight * this.Content.Scale + DisplaySizeManager.displayHeight / 2 - ContentHeight;
-						if (TY < minTranslationY)
-							TY = minTranslationY;
+						var topSideLimit = (DisplaySizeManager.displayHeight * this.Content.Scale - DisplaySizeManager.displayHeight / 2) * -1;
+						var bottomSideLimit = DisplaySizeManager.displayHeight * this.Content.Scale + DisplaySizeManager.displayHeight / 2 - ContentHeight;
+						if (TY < topSideLimit)
+							TY = topSideLimit;
 
-						if (TY > maxTranslationY)
-							TY = maxTranslationY;
+						if (TY > bottomSideLimit)
+							TY = bottomSideLimit;
 
 
 						this.Content.TranslationX = TX;
